@@ -1,0 +1,8 @@
+public enum WorkerRace
+{
+    /// <summary>
+    /// Serialized worker data depends on these integer values staying in this order.
+    /// </summary>
+    Normal,
+    Sea,
+}

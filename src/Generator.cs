@@ -328,9 +328,9 @@ public class Generator : MonoBehaviour
 
         if (isSuperPollution && SuperPollutionItemBehavior != null)
         {
-            // OnArrival behaviours run immediately on spawn; any other timing is stored on the
+            // OnSpawn behaviours run immediately on spawn; any other timing is stored on the
             // item to run later.
-            if (SuperPollutionItemBehavior.executionTiming == ItemBehavior.ExecutionTiming.OnArrival)
+            if (SuperPollutionItemBehavior.executionTiming == ItemBehaviorExecution.OnSpawn)
             {
                 SuperPollutionItemBehavior.Execute(obj);
             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using GarbageGrowth;
 using Lean.Pool;
 using MoreMountains.Tools;
 using MoreMountains.Feedbacks;

@@ -419,8 +419,3 @@ public class PickupArea : MonoBehaviour
     }
 }
 
-public enum PickupTarget
-{
-    Items,
-    TrashBags
-}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using GarbageGrowth;
 
 [CreateAssetMenu(menuName = "Upgrades/Logic/SpawnWorker")]
 public class SpawnWorker : UpgradeLogic

@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Empty serves as the unset choice for the second popup type.
-/// </summary>
-public enum UpgradeType { Upgrade, Generator, Craft, Worker, Pollution, Empty }
-
 [System.Serializable]
 public class UnlockData
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using GarbageGrowth;
 
 [System.Serializable]
 public class WorkerSprite
@@ -845,7 +846,7 @@ public class Worker : MonoBehaviour
         }
         // The bin returns whatever it could not take; those items have their claims released so
         // they can be targeted again.
-        List<GameObject> leftover = closestBin.AddTrash(_pickupBuffer, signal: true);
+        List<GameObject> leftover = closestBin.AddTrash(_pickupBuffer, isWorker: true);
 
         if (leftover.Count > 0)
         {

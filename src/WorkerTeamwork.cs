@@ -1,4 +1,5 @@
 using UnityEngine;
+using GarbageGrowth;
 
 [CreateAssetMenuAttribute(menuName="SkillTree/Logic/Worker/WorkerTeamwork")]
 public class WorkerTeamwork : UpgradeLogic {

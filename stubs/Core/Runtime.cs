@@ -1,0 +1,320 @@
+// Stand-in for the Unity engine's runtime services the scripts call: Time, Random, Debug, Application,
+// PlayerPrefs, Input, Screen, Camera, SceneManager and the attributes on the scripts' fields and methods.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// The loop's clock.
+    /// </summary>
+    public static class Time
+    {
+        static float _time, _unscaled, _delta, _unscaledDelta;
+        public static float time => _time;
+        public static float unscaledTime => _unscaled;
+        public static float deltaTime => EngineLoop.InFixedStep ? fixedDeltaTime : _delta;
+        public static float unscaledDeltaTime => _unscaledDelta;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float timeScale { get; set; } = 1f;
+        public static int frameCount { get; private set; }
+        public static float realtimeSinceStartup => _unscaled;
+
+        internal static void Advance(float dt)
+        {
+            frameCount++;
+            _unscaledDelta = dt; _unscaled += dt;
+            _delta = dt * timeScale; _time += _delta;
+        }
+
+        internal static void ResetClock() { _time = _unscaled = _delta = _unscaledDelta = 0f; frameCount = 0; timeScale = 1f; }
+    }
+
+    /// <summary>
+    /// Seedable random numbers.
+    /// </summary>
+    public static class Random
+    {
+        static System.Random _rng = new System.Random();
+        public static void InitState(int seed) => _rng = new System.Random(seed);
+        public static float value => (float)_rng.NextDouble();
+        public static float Range(float min, float max) => min + (float)_rng.NextDouble() * (max - min);
+        public static int Range(int min, int max) => max <= min ? min : _rng.Next(min, max);
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value);
+                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
+            }
+        }
+    }
+
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
+    /// <summary>
+    /// The engine's log: written to the console (or wherever the host points it) and kept.
+    /// </summary>
+    public static class Debug
+    {
+        public static TextWriter Output = Console.Out;
+        public static event Action<string, LogType> LogMessage;
+        static void Write(LogType type, object message)
+        {
+            string text = message?.ToString() ?? "Null";
+            LogMessage?.Invoke(text, type);
+            Output?.WriteLine(type == LogType.Log ? text : type + ": " + text);
+        }
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
+        public static void LogException(Exception e) => Write(LogType.Exception, e);
+        public static void DrawLine(Vector3 a, Vector3 b, Color color = default, float duration = 0f) { }
+    }
+
+    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer, WebGLPlayer }
+
+    /// <summary>
+    /// The running program: data folder, links opened, quit.
+    /// </summary>
+    public static class Application
+    {
+        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-standin");
+        public static bool isEditor => false;
+        public static bool isPlaying => true;
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static string version { get; set; } = "1.0";
+        public static int targetFrameRate { get; set; } = -1;
+        public static readonly List<string> OpenedUrls = new List<string>();
+        public static event Action quitting;
+        public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
+        public static void Quit() { EngineLoop.Quit(); quitting?.Invoke(); }
+    }
+
+    /// <summary>
+    /// Key-value preferences, kept in a file in the data folder.
+    /// </summary>
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, string> _values;
+        static string _loadedFrom;
+        static string File => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
+
+        static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (_values != null && _loadedFrom == File) return _values;
+                _loadedFrom = File;
+                _values = new Dictionary<string, string>();
+                if (System.IO.File.Exists(File))
+                    foreach (string line in System.IO.File.ReadAllLines(File))
+                    {
+                        int eq = line.IndexOf('=');
+                        if (eq > 0) _values[line.Substring(0, eq)] = line.Substring(eq + 1);
+                    }
+                return _values;
+            }
+        }
+
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string v) ? v : defaultValue;
+        public static void SetString(string key, string value) => Values[key] = value;
+        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
+        public static void SetInt(string key, int value) => Values[key] = value.ToString();
+        public static void DeleteKey(string key) => Values.Remove(key);
+        public static void Save()
+        {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            System.IO.File.WriteAllLines(File, Values.Select(p => p.Key + "=" + p.Value));
+        }
+    }
+
+    public enum KeyCode { None, Tab, Escape, LeftAlt, RightAlt, LeftControl, RightControl, LeftShift, Space, F1, Mouse0, Mouse1 }
+
+    /// <summary>
+    /// Keyboard and mouse state, set by the host each frame.
+    /// </summary>
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
+        static int _frame = -1;
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static bool GetKey(KeyCode key) => _held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) { Expire(); return _down.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { Expire(); return _up.Contains(key); }
+        public static bool GetMouseButton(int button) => _held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+
+        /// <summary>Presses a key: down for the next frame, held until released.</summary>
+        public static void Press(KeyCode key) { Expire(); _held.Add(key); _down.Add(key); _frame = Time.frameCount + 1; }
+        public static void Release(KeyCode key) { Expire(); _held.Remove(key); _up.Add(key); _frame = Time.frameCount + 1; }
+
+        static void Expire()
+        {
+            if (Time.frameCount <= _frame) return;
+            _down.Clear(); _up.Clear();
+        }
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+    [Serializable]
+    public struct Resolution
+    {
+        public int width, height;
+        public override string ToString() => width + " x " + height;
+    }
+
+    /// <summary>
+    /// The window: a fixed 1920x1080 display.
+    /// </summary>
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static bool fullScreen { get; set; } = true;
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
+        public static void SetResolution(int w, int h, FullScreenMode mode)
+        {
+            width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed;
+        }
+    }
+
+    /// <summary>
+    /// An orthographic 2D camera.
+    /// </summary>
+    public partial class Camera : Behaviour
+    {
+        public bool orthographic = true;
+        public float orthographicSize = 5f;
+        public Color backgroundColor;
+        public float depth;
+        public int cullingMask = -1;
+        public float aspect => (float)Screen.width / Screen.height;
+        public int pixelWidth => Screen.width;
+        public int pixelHeight => Screen.height;
+
+        public static Camera main
+            => FindObjectsByType<Camera>(FindObjectsSortMode.None).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            float h = orthographicSize, w = h * aspect;
+            Vector3 c = transform.position;
+            return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * w, c.y + (p.y / Screen.height * 2f - 1f) * h, c.z + p.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            float h = orthographicSize, w = h * aspect;
+            Vector3 c = transform.position;
+            return new Vector3(((p.x - c.x) / w + 1f) / 2f * Screen.width, ((p.y - c.y) / h + 1f) / 2f * Screen.height, p.z - c.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
+        public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
+    }
+
+    public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public readonly RuntimeInitializeLoadType loadType;
+        public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class SerializeReference : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
+    public abstract class PropertyAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height = 8f) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DisallowMultipleComponent : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute
+    {
+        public string menuName { get; set; }
+        public string fileName { get; set; }
+        public int order { get; set; }
+    }
+
+    /// <summary>
+    /// Adds the named components when this one is added.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0, m_Type1;
+        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
+    }
+
+    /// <summary>
+    /// Every loaded object of a type, prefabs and assets included.
+    /// </summary>
+    public static class Resources
+    {
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => EngineLoop.AllObjects().OfType<T>().ToArray();
+    }
+}
+
+namespace UnityEngine.Serialization
+{
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    /// <summary>
+    /// A loaded scene.
+    /// </summary>
+    public struct Scene
+    {
+        public string name { get; internal set; }
+        public int buildIndex { get; internal set; }
+        public bool isLoaded => true;
+        public bool IsValid() => name != null;
+    }
+
+    public enum LoadSceneMode { Single, Additive }
+
+    /// <summary>
+    /// Loads scenes through the host's loader (EngineLoop.SceneLoader), at the end of the frame.
+    /// </summary>
+    public static class SceneManager
+    {
+        public static readonly List<string> Scenes = new List<string> { "Main" };
+        static Scene _active = new Scene { name = "Main", buildIndex = 0 };
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static Scene GetActiveScene() => _active;
+        public static void LoadScene(int buildIndex) => LoadScene(Scenes[buildIndex]);
+        public static void LoadScene(string sceneName) => EngineLoop.RequestScene(sceneName);
+        internal static void SetActive(string name) => _active = new Scene { name = name, buildIndex = Math.Max(0, Scenes.IndexOf(name)) };
+        internal static void RaiseLoaded() => sceneLoaded?.Invoke(_active, LoadSceneMode.Single);
+    }
+}

@@ -14,9 +14,9 @@ public static partial class MainScene
         BuildCore(scene);
         BuildData(scene);
         BuildLand(scene);
+        BuildSea(scene);
         BuildShop(scene);
         BuildSkillTree(scene);
-        BuildSea(scene);
         BuildSettings(scene);
         BuildEndGame(scene);
         Wire(scene);

@@ -9,7 +9,7 @@ using UnityEngine;
 /// Plays the engine's part: builds the main scene from the game's classes, runs the frame loop at
 /// 60 frames a second and obeys the player's commands, one a line.
 /// </summary>
-public class GameHost
+public partial class GameHost
 {
     public const float FrameTime = 1f / 60f;
     readonly TextWriter _output;
@@ -27,7 +27,11 @@ public class GameHost
             ["wait"] = a => Wait(Number(a, 1)),
             ["quit"] = a => Application.Quit(),
         };
+        AddCommands();
     }
+
+    /// <summary>Adds the player's commands (host/Commands.cs).</summary>
+    partial void AddCommands();
 
     /// <summary>
     /// Starts a fresh engine with its save folder, and loads the main scene.

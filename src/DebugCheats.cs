@@ -84,8 +84,33 @@ public class DebugCheats : MonoBehaviour
             _gumDeltas.Enqueue((Time.time, delta));
     }
 
+    /// <summary>
+    /// F1 shows and hides the panel. The measured rates are the positive deltas of each window
+    /// divided by its length.
+    /// </summary>
     void Update()
     {
+        if (Input.GetKeyDown(KeyCode.F1))
+            _showPanel = !_showPanel;
+
+        float now = Time.time;
+        while (_moneyDeltas.Count > 0 && now - _moneyDeltas.Peek().time > MaxWindowSize)
+            _moneyDeltas.Dequeue();
+        while (_gumDeltas.Count > 0 && now - _gumDeltas.Peek().time > MaxWindowSize)
+            _gumDeltas.Dequeue();
+        for (int i = 0; i < WindowSizes.Length; i++)
+        {
+            _actualMoneyPerSec[i] = SumSince(_moneyDeltas, now - WindowSizes[i]) / WindowSizes[i];
+            _actualGumPerSec[i] = SumSince(_gumDeltas, now - WindowSizes[i]) / WindowSizes[i];
+        }
+    }
+
+    static double SumSince(Queue<(float time, double delta)> deltas, float since)
+    {
+        double sum = 0;
+        foreach (var entry in deltas)
+            if (entry.time >= since) sum += entry.delta;
+        return sum;
     }
 
     /// <summary>
@@ -160,6 +185,29 @@ public class DebugCheats : MonoBehaviour
 
     void OnGUI()
     {
+        if (!_showPanel) return;
+
+        _scrollPos = GUILayout.BeginScrollView(_scrollPos);
+        GUILayout.Label("Income");
+        for (int i = 0; i < WindowSizes.Length; i++)
+            GUILayout.Label("last " + WindowSizes[i] + "s: $" + NumberUtils.Format(_actualMoneyPerSec[i]) + "/s, gum " + _actualGumPerSec[i].ToString("F2") + "/s");
+
+        EstimateStats(out double minIncome, out double maxIncome, out double minGum, out double maxGum,
+            out int binCount, out int generatorCount);
+        GUILayout.Label("estimate: $" + NumberUtils.Format(minIncome) + " - $" + NumberUtils.Format(maxIncome) + "/s, gum " + minGum.ToString("F2") + " - " + maxGum.ToString("F2") + "/s (" + generatorCount + " generators, " + binCount + " bins)");
+
+        _moneyInput = GUILayout.TextField(_moneyInput);
+        if (GUILayout.Button("Add money") && double.TryParse(_moneyInput, out double money))
+            _gameManager.AddMoney(money);
+        _gumInput = GUILayout.TextField(_gumInput);
+        if (GUILayout.Button("Add gum") && double.TryParse(_gumInput, out double gum))
+            _gameManager.AddGum(gum);
+        if (GUILayout.Button("Fill bins"))
+            FillAllBins();
+
+        DrawRuntimeDiagnostics();
+        DrawSelectedItemInspector();
+        GUILayout.EndScrollView();
     }
 
     void FillAllBins()

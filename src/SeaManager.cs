@@ -103,6 +103,10 @@ public class SeaManager : MonoBehaviour
         // Checks the save before the UI exists so CarThrow already knows if the sea is unlocked.
         ApplySavedSeaUnlockState();
 
+        foreach (SeaSpotInfo info in seaSpotInfos)
+        {
+            StartCoroutine(SeaSpotSpawnLoop(info));
+        }
         StartCoroutine(SetupUI());
     }
 

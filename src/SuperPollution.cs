@@ -8,9 +8,12 @@ public class SuperPollution : UpgradeLogic
     public int generatorId;
 
     /// <summary>
-    /// Running this logic leaves all game values unchanged.
+    /// From level 1 on, the shop card of the old generator becomes the new one and the old
+    /// generators are removed.
     /// </summary>
     public override void Execute(UpgradeState data) {
-        
+        if (data.currentLevel < 1) return;
+        GameObject.FindGameObjectWithTag("UpgradeManager").GetComponent<UpgradesManager>().SwapUpgradeData(ogData, newData);
+        GameObject.FindGameObjectWithTag("GeneratorManager").GetComponent<GeneratorManager>().DespawnAll(generatorId);
     }
 }

@@ -231,8 +231,22 @@ public class UpgradesManager : MonoBehaviour
         tabTypeLabel.text = tabLocalizedString.GetLocalizedString();
     }
 
+    /// <summary>
+    /// Breathes the workers tab button (scale 1 to 1.05 and back, without end) until the tab is
+    /// clicked, as the skill-tree button does.
+    /// </summary>
     void AnimateWorkersButton(bool enable)
     {
+        _workerBreatheTween?.Kill();
+        _workerBreatheTween = null;
+        workersButton.style.scale = StyleKeyword.Null;
+        if (!enable) return;
+        _workerBreatheTween = DOTween.To(
+            () => workersButton.resolvedStyle.scale.value.x,
+            (float s) => workersButton.style.scale = new Scale(new Vector3(s, s, 1f)),
+            1.05f,
+            0.4f
+        ).SetLoops(-1, LoopType.Yoyo).SetEase(Ease.InOutQuad);
     }
 
     static void AnimateUpgradeButtonScale(VisualElement element)

@@ -404,14 +404,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Forgets every object, timer and hook state: a fresh engine (used between tests).
+        /// Destroys every object and forgets every timer and hook state: a fresh engine (used between tests).
         /// </summary>
         public static void Reset()
         {
+            foreach (GameObject go in _objects.Where(g => !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(go);
             _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _invokes.Clear();
             _delayedDestroys.Clear(); _pendingDestroy.Clear(); assets.Clear(); Exceptions.Clear();
             _loading = 0; _fixedAccumulator = 0f; _sceneToLoad = null; QuitRequested = false;
             Time.ResetClock();
+            Input.Clear();
             OnReset?.Invoke();
         }
 

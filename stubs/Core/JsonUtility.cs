@@ -39,7 +39,10 @@ namespace UnityEngine
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
-            using JsonDocument doc = JsonDocument.Parse(json);
+            JsonDocument doc;
+            try { doc = JsonDocument.Parse(json); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+            using var _ = doc;
             if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
             ReadObject(doc.RootElement, objectToOverwrite);
         }

@@ -138,29 +138,25 @@ namespace UnityEngine
     public enum KeyCode { None, Tab, Escape, LeftAlt, RightAlt, LeftControl, RightControl, LeftShift, Space, F1, Mouse0, Mouse1 }
 
     /// <summary>
-    /// Keyboard and mouse state, set by the host each frame.
+    /// Keyboard and mouse state, set by the host between frames.
     /// </summary>
     public static class Input
     {
-        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
-        static int _frame = -1;
+        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
+        static readonly Dictionary<KeyCode, int> _downFrame = new Dictionary<KeyCode, int>(), _upFrame = new Dictionary<KeyCode, int>();
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool GetKey(KeyCode key) => _held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) { Expire(); return _down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { Expire(); return _up.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) => _downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
+        public static bool GetKeyUp(KeyCode key) => _upFrame.TryGetValue(key, out int f) && f == Time.frameCount;
         public static bool GetMouseButton(int button) => _held.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
-        /// <summary>Presses a key: down for the next frame, held until released.</summary>
-        public static void Press(KeyCode key) { Expire(); _held.Add(key); _down.Add(key); _frame = Time.frameCount + 1; }
-        public static void Release(KeyCode key) { Expire(); _held.Remove(key); _up.Add(key); _frame = Time.frameCount + 1; }
-
-        static void Expire()
-        {
-            if (Time.frameCount <= _frame) return;
-            _down.Clear(); _up.Clear();
-        }
+        /// <summary>Presses a key: down in the next frame, held until released.</summary>
+        public static void Press(KeyCode key) { _held.Add(key); _downFrame[key] = Time.frameCount + 1; }
+        /// <summary>Releases a key: up in the next frame.</summary>
+        public static void Release(KeyCode key) { _held.Remove(key); _upFrame[key] = Time.frameCount + 1; }
+        internal static void Clear() { _held.Clear(); _downFrame.Clear(); _upFrame.Clear(); }
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }

@@ -67,6 +67,9 @@ namespace UnityEngine
             return GUIHost.Pressed(text);
         }
 
+        public static Vector2 BeginScrollView(Vector2 scrollPosition) => scrollPosition;
+        public static void EndScrollView() { }
+
         public static string TextField(string text)
         {
             string value = GUIHost.Typed(text);

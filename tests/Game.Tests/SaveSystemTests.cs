@@ -33,10 +33,12 @@ public class SaveSystemTests : IDisposable
         Assert.Equal(0.645f, data.sfxVolume);
     }
 
-    [Fact]
-    public void BlankFileIsReplacedByDefaultSave()
+    [Theory]
+    [InlineData("   ")]
+    [InlineData("{\"money\": 12,")]
+    public void BlankOrBrokenFileIsReplacedByDefaultSave(string content)
     {
-        File.WriteAllText(SavePath, "   ");
+        File.WriteAllText(SavePath, content);
         SaveData data = Reopen().Load();
         Assert.Equal(0, data.money);
         Assert.Contains("\"sfxVolume\"", File.ReadAllText(SavePath));

@@ -167,6 +167,11 @@ public partial class GameHost
             kinds.Add(kind + " " + count + detail);
         }
         w.WriteLine("objects: " + string.Join(", ", kinds));
+        var landed = scripts.GetValueOrDefault(typeof(Item), new List<MonoBehaviour>()).Cast<Item>().Where(i => i._hasStopped)
+            .Concat<MonoBehaviour>(scripts.GetValueOrDefault(typeof(SpecialItem), new List<MonoBehaviour>())).Take(15).ToList();
+        if (landed.Count > 0)
+            w.WriteLine("landed: " + string.Join(" ", landed.Select(m => m.name.Replace("(Clone)", "") + "@"
+                + Num(m.transform.position.x) + "," + Num(m.transform.position.y))));
         if (gm != null)
         {
             var changed = MainScene.ChangedValues(gm);

@@ -26,6 +26,7 @@ public partial class GameHost
         {
             ["wait"] = a => Wait(Number(a, 1)),
             ["quit"] = a => Application.Quit(),
+            ["type"] = a => { GUIHost.Type((int)Number(a, 1) - 1, string.Join(" ", a.Skip(2))); Wait(FrameTime); },
         };
         AddCommands();
     }

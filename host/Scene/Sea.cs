@@ -28,8 +28,6 @@ public static partial class MainScene
         ("Whale", 4f, 10f, "SeaItemCounterCurrent", true),
         ("Debris", 1f, 0f, null, false),
     };
-    /// <summary>The sprites' usual material, which an electrified bag gets back.</summary>
-    static readonly Material SpriteMaterial = new Material { name = "SpriteDefault" };
     public static readonly Vector2 SeaX = new Vector2(34f, 63f), SeaY = new Vector2(-8f, 6f);
 
     static partial void BuildSea(SceneContext scene)
@@ -113,7 +111,6 @@ public static partial class MainScene
         item.trashBag = bag;
         if (behaviour != null) item.seaItemBehaviour = scene.Get<ItemBehavior>("ItemBehavior:" + behaviour);
         SpriteRenderer sprite = SpriteChild(go, name);
-        sprite.sharedMaterial = SpriteMaterial;
         Set(item, "itemRenderer", sprite);
         Set(item, "animator", sprite.gameObject.AddComponent<Animator>());
         sprite.gameObject.AddComponent<PixelArtShadow>().offset = new Vector3(0f, -0.4f, 0f);

@@ -91,6 +91,7 @@ public static partial class MainScene
         Set(effect, "currencyDocument", currencyDocument);
 
         Set(scene.Get<Mouse>("Mouse"), "upgradesUI", upgradesDocument);
+        Set(scene.Get<SeaManager>("SeaManager"), "upgradesUi", upgradesDocument);
         _builtValues = Values(gm);
     }
 

@@ -62,7 +62,9 @@ namespace UnityEngine
     /// </summary>
     public class SpriteRenderer : Renderer
     {
+        static readonly Material DefaultMaterial = new Material { name = "Sprites-Default" };
         Vector2 _size;
+        public SpriteRenderer() { sharedMaterial = DefaultMaterial; }
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }

@@ -20,7 +20,6 @@ public class EndGameTests : IDisposable
 
     public void Dispose()
     {
-        SaveLoadTests.EndScene();
         EngineLoop.Reset();
         Directory.Delete(_dir, true);
     }

@@ -18,19 +18,8 @@ public class SaveLoadTests : IDisposable
 
     public void Dispose()
     {
-        EndScene();
         EngineLoop.Reset();
         Directory.Delete(_dir, true);
-    }
-
-    /// <summary>
-    /// Destroys the scene's objects as the end of the program would (EngineLoop.Reset only forgets them, so
-    /// the scripts' static instances and event handlers would outlive the scene).
-    /// </summary>
-    internal static void EndScene()
-    {
-        foreach (GameObject go in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
-            if (go != null && go.transform.parent == null) UnityEngine.Object.DestroyImmediate(go);
     }
 
     static GameManager Gm => MainScene.LastScene.Get<GameManager>("GameManager");
@@ -61,7 +50,6 @@ public class SaveLoadTests : IDisposable
         GameStats.TrashAddedToBin = 4;
         GameStats.TrashProducedByGenerators = 9;
         host.Execute("quit");
-        EndScene();
         GameStats.TrashAddedToBin = GameStats.TrashProducedByGenerators = 0;
 
         GameHost.Start(_dir, _log);

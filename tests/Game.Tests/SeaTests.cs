@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using DG.Tweening;
 using Lean.Pool;
-using Steamworks;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
@@ -17,9 +16,9 @@ public class SeaTests : IDisposable
 {
     readonly string _dir = Directory.CreateTempSubdirectory("sea").FullName;
     readonly StringWriter _log = new StringWriter();
-    readonly GameHost _host;
-    readonly GameManager _gm;
-    readonly SeaManager _sea;
+    GameHost _host;
+    GameManager _gm;
+    SeaManager _sea;
 
     public SeaTests()
     {
@@ -34,7 +33,6 @@ public class SeaTests : IDisposable
 
     public void Dispose()
     {
-        SaveLoadTests.EndScene();
         EngineLoop.Reset();
         Directory.Delete(_dir, true);
     }
@@ -69,13 +67,6 @@ public class SeaTests : IDisposable
     void GoToSea()
     {
         Buy<UnlockSeaArea>();
-        // TEMP until BuildShop wires SeaManager.upgradesUi (request in /work/notes-sea.md).
-        var f = typeof(SeaManager).GetField("upgradesUi", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        if (f.GetValue(_sea) == null)
-        {
-            f.SetValue(_sea, Named<UIDocument>("UpgradesUI"));
-            typeof(SeaManager).GetMethod("ApplySeaLockState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(_sea, null);
-        }
         _host.Execute("click seabutton");
         _host.Wait(1.2f);
         Assert.True(SeaManager.AtSea);
@@ -162,6 +153,19 @@ public class SeaTests : IDisposable
         _host.Wait(0.1f);
         Assert.Equal(3, All<SeaItem>().Length);
         Assert.All(All<SeaItem>(), b => Assert.Equal(10, b.binTrashValue));
+    }
+
+    [Fact]
+    public void TheSeaStaysOpenAfterARestart()
+    {
+        Buy<UnlockSeaArea>();
+        _host = GameHost.Start(_dir, _log);
+        _host.Wait(0.5f);
+        _sea = Named<SeaManager>("SeaManager");
+        Assert.False(UIHost.IsShown(Named<UIDocument>("UpgradesUI").rootVisualElement.Q("seabuttonlock")));
+        Car(14f, 10);
+        _host.Wait(0.1f);
+        Assert.Single(All<SeaItem>());
     }
 
     [Fact]
@@ -438,6 +442,10 @@ public class SeaTests : IDisposable
     {
         GameObject dock = GameObject.Find("Dock");
         SpriteRenderer[] sprites = dock.GetComponentsInChildren<SpriteRenderer>();
+        _host.Execute("key Tab");
+        Assert.False(sprites.Single(s => s.name == "Sprite").enabled);
+        _host.Execute("click close");
+        Assert.True(sprites.Single(s => s.name == "Sprite").enabled);
         GoToSea();
         Assert.False(sprites.Single(s => s.name == "Sprite").enabled);
         Assert.True(sprites.Single(s => s.name == "Beacon").enabled);

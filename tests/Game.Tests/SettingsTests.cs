@@ -19,14 +19,12 @@ public class SettingsTests : IDisposable
 
     public void Dispose()
     {
-        SaveLoadTests.EndScene();
         EngineLoop.Reset();
         Directory.Delete(_dir, true);
     }
 
     void Start(bool demo = false)
     {
-        if (_host != null) SaveLoadTests.EndScene();
         _host = GameHost.Start(_dir, _log, demo);
         _host.Wait(0.5f);
     }
@@ -68,6 +66,8 @@ public class SettingsTests : IDisposable
         Assert.True(Gm.disablePopUps && Gm.ReduceTrashAnimation && Gm.HideGenerators);
         _host.Execute("click setting");
         Assert.True(Shown<Toggle>("popuptoggle").value);
+        _host.Execute("click discord 1");
+        Assert.Contains("OpenURL https://discord.gg/example", _log.ToString());
         _host.Execute("click settingsclose");
         Assert.Null(Shown<VisualElement>("settingsbackground"));
     }
@@ -210,9 +210,9 @@ public class SettingsTests : IDisposable
         _host.Execute("key F1");
         Assert.Contains(("button", "Add money"), GUIHost.Controls);
         Assert.Contains(("label", "scene objs: workers 0 generators 0 trashBags 0"), GUIHost.Controls);
-        GUIHost.Type(0, "5000");
+        _host.Execute("type 1 5000");
         _host.Execute("click Add money");
-        GUIHost.Type(1, "70");
+        _host.Execute("type 2 70");
         _host.Execute("click Add gum");
         Assert.Equal((5000.0, 70.0), (Gm.money, Gm.gum));
         _host.Wait(0.1f);

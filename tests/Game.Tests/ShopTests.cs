@@ -25,7 +25,6 @@ public class ShopTests : IDisposable
 
     public void Dispose()
     {
-        SaveLoadTests.EndScene();
         EngineLoop.Reset();
         Directory.Delete(_dir, true);
     }

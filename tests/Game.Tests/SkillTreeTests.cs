@@ -19,7 +19,6 @@ public class SkillTreeTests : IDisposable
 
     public void Dispose()
     {
-        SaveLoadTests.EndScene();
         EngineLoop.Reset();
         Directory.Delete(_dir, true);
     }
@@ -52,6 +51,9 @@ public class SkillTreeTests : IDisposable
     public void TabOpensTheTreeAndANodeBoughtForGumRevealsItsChildrenAndSaves()
     {
         Start(250);
+        _host.Execute("hold LeftAlt");
+        _host.Execute("key Tab");
+        _host.Execute("release LeftAlt");
         Assert.False(Shown(Root.Q("main")));
         _host.Execute("key Tab");
         Assert.True(Shown(Root.Q("main")) && SkillTreeManager.SkillTreeOpen);
@@ -125,7 +127,6 @@ public class SkillTreeTests : IDisposable
         Assert.True(Shown(UIHost.Find("demo").Single()));
         Assert.Empty(UIHost.Find("level"));
 
-        SaveLoadTests.EndScene();
         Start(1e6, false, spine);
         Assert.False(Gm.DemoBuild);
         _host.Execute("key Tab");
@@ -165,7 +166,6 @@ public class SkillTreeTests : IDisposable
         _host.Wait(0.2f);
         Assert.Equal(1f, button.resolvedStyle.scale.value.x);
 
-        SaveLoadTests.EndScene();
         Start(150, false, (MainScene.FirstNode, 1));
         _host.Wait(0.2f);
         Assert.Equal(1f, UIHost.Find("skilltree").Single().resolvedStyle.scale.value.x);
@@ -196,7 +196,6 @@ public class SkillTreeTests : IDisposable
         Start(1e6);
         var max = MainScene.LastScene.Get<SkillTreeList>("SkillTreeList").nodeDatas
             .Select(n => (n.id, n.id == MainScene.FirstNode ? 4 : n.upgradeData.maxLevel)).ToArray();
-        SaveLoadTests.EndScene();
         Start(1e6, false, max);
         Assert.DoesNotContain("ACH_FULL_SKILL_TREE", SteamUserStats.AchievementsSet);
         _host.Execute("key Tab");

@@ -22,6 +22,8 @@ public class Cleaner : MonoBehaviour
     private bool _isGrabbing;
     
     private int storage;
+    private bool _leaving;
+    private Vector3 _exitPoint;
     void Start()
     {
         _spriteRenderer = GetComponent<SpriteRenderer>();
@@ -56,10 +58,12 @@ public class Cleaner : MonoBehaviour
         }
         else 
         {
-            // Once storage is full it walks off along +x instead of collecting.
-            Vector3 pos = Vector3.MoveTowards(transform.position, transform.position + new Vector3(50, 0, 0), speed * Time.deltaTime);
+            // Once storage is full it walks off along +x instead of collecting, to a point 50 units
+            // right of where it filled up, and is removed there.
+            if (!_leaving) { _leaving = true; _exitPoint = transform.position + new Vector3(50, 0, 0); }
+            Vector3 pos = Vector3.MoveTowards(transform.position, _exitPoint, speed * Time.deltaTime);
             transform.position = pos;
-            float distanceFrame = Vector3.Distance(transform.position, transform.position + new Vector3(50,0,0));
+            float distanceFrame = Vector3.Distance(transform.position, _exitPoint);
             if (distanceFrame <= 1)
             {
                 Destroy(gameObject);

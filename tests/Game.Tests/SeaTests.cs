@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DG.Tweening;
 using Lean.Pool;
 using UnityEngine;
@@ -432,6 +433,12 @@ public class SeaTests : IDisposable
         Item item = Drop(0, 0f, 0f);
         Spawn("Prefab:Monster", 1);
         Assert.True(WaitFor(() => item == null || !item.gameObject.activeInHierarchy, 15f));
+
+        // Full, it walks 50 units to the right and is removed there.
+        Cleaner raccoon = All<Cleaner>().Single();
+        typeof(Cleaner).GetField("maxStorage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(raccoon, 1);
+        Drop(0, -8f, 0f);
+        Assert.True(WaitFor(() => raccoon == null, 20f));
         NoExceptions();
     }
 

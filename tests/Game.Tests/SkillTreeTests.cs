@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Steamworks;
+using Unity.Services.Analytics;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
@@ -265,6 +266,16 @@ public class SkillTreeTests : IDisposable
         Assert.Equal(0, Kids());
         Assert.Equal("Unknown", UIHost.Find("upgradename").OfType<Label>().First().text);
         Assert.Equal("0/20", UIHost.Find("upgradelevel").OfType<Label>().First().text);
+    }
+
+    [Fact]
+    public void BuyingTheDemosLastNodeRecordsDemoFinishedOnce()
+    {
+        Start(1e6, false, (33, 1));
+        _host.Execute("key Tab");
+        Buy(MainScene.DemoLastNode);
+        Buy(MainScene.DemoLastNode);
+        Assert.Single(AnalyticsService.Instance.Sent, e => e.Name == "demo_finished");
     }
 }
 

@@ -156,7 +156,7 @@ namespace UnityEngine
         public static void Press(KeyCode key) { _held.Add(key); _downFrame[key] = Time.frameCount + 1; }
         /// <summary>Releases a key: up in the next frame.</summary>
         public static void Release(KeyCode key) { _held.Remove(key); _upFrame[key] = Time.frameCount + 1; }
-        internal static void Clear() { _held.Clear(); _downFrame.Clear(); _upFrame.Clear(); }
+        internal static void Clear() { _held.Clear(); _downFrame.Clear(); _upFrame.Clear(); mousePosition = default; mouseScrollDelta = default; }
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }

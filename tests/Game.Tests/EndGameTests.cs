@@ -12,18 +12,8 @@ using Xunit;
 /// top bar and the shop, swaps the music, shows the captions with the run's stats in turn, then brings the scene
 /// back; a maxed end node replays it for free, and a load does not replay it.
 /// </summary>
-public class EndGameTests : IDisposable
+public class EndGameTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("endgame").FullName;
-    readonly StringWriter _log = new StringWriter();
-    GameHost _host;
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
-    }
-
     /// <summary>Starts from a save where the shark (a parent of the end node) is bought, with gum enough.</summary>
     void Start(int endLevel = 0)
     {
@@ -32,7 +22,6 @@ public class EndGameTests : IDisposable
         _host.Wait(0.5f);
     }
 
-    static GameManager Gm => MainScene.LastScene.Get<GameManager>("GameManager");
     static Camera Final => MainScene.LastScene.Get<Camera>("FinalCamera");
     static UIDocument Doc(string name) => MainScene.LastScene.Get<UIDocument>(name);
     static Label Caption(string name) => Doc("EndGameUI").rootVisualElement.Q<Label>(name);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Lean.Pool;
 using UnityEngine;
 using Xunit;
 
@@ -10,22 +8,14 @@ using Xunit;
 /// GameManager on the scene the host builds: the currency events, the income rules read from the item
 /// data, and the two item grids.
 /// </summary>
-public class GameManagerTests : IDisposable
+public class GameManagerTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("gm").FullName;
-    readonly GameHost _host;
     readonly GameManager _gm;
 
     public GameManagerTests()
     {
-        _host = GameHost.Start(_dir, new StringWriter());
-        _gm = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
+        _host = GameHost.Start(_dir, _log);
+        _gm = Gm;
     }
 
     [Fact]
@@ -77,10 +67,7 @@ public class GameManagerTests : IDisposable
     [Fact]
     public void BothGridsFollowAnItemThatMovesAndLeaveIt()
     {
-        Item item = LeanPool.Spawn(MainScene.LastScene.Get<GameObject>("Item:1"), new Vector3(2.5f, 0.5f, 0f), Quaternion.identity).GetComponent<Item>();
-        item.SetStopAtY(0.45f);
-        item.LaunchNoPhysics(Vector2.zero);
-        _host.Wait(0.1f);
+        Item item = Drop(1, 2.5f, 0.5f);
         AssertFiledIn(item, _gm.GetGridCell(item.transform.position));
 
         item.transform.position = new Vector3(-3.5f, 1.5f, 0f);

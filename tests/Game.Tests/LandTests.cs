@@ -15,51 +15,21 @@ using Xunit;
 /// cursor, bins and cars, item behaviours, rarity and gum, workers, the land pickup area, achievements,
 /// analytics, the Steam check and the dressing.
 /// </summary>
-public class LandTests : IDisposable
+public class LandTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("land").FullName;
-    readonly StringWriter _log = new StringWriter();
-    readonly GameHost _host;
     readonly GameManager _gm;
     readonly Bin _bin;
 
     public LandTests()
     {
         _host = GameHost.Start(_dir, _log);
-        _gm = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
+        _gm = Gm;
         _bin = GameObject.FindGameObjectWithTag("Bin").GetComponent<Bin>();
         // The special-crate spawner's first crate lies at the land's center; the tests use their own.
         foreach (SpecialItem crate in UnityEngine.Object.FindObjectsByType<SpecialItem>(FindObjectsSortMode.None))
             LeanPool.Despawn(crate.gameObject);
         _host.Execute("mouse 30 -20");
         _host.Wait(0.1f);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
-    }
-
-    static T Named<T>(string name) where T : UnityEngine.Object => MainScene.LastScene.Get<T>(name);
-
-    /// <summary>Spawns an item that lands where it is at once, as one thrown there would.</summary>
-    Item Drop(int id, float x, float y, bool golden = false)
-    {
-        Item item = LeanPool.Spawn(Named<GameObject>("Item:" + id), new Vector3(x, y, 0f), Quaternion.identity).GetComponent<Item>();
-        if (golden) item.ToGolden();
-        item.SetStopAtY(y - 0.05f);
-        item.LaunchNoPhysics(Vector2.zero);
-        _host.Wait(0.1f);
-        Assert.True(item._hasStopped);
-        return item;
-    }
-
-    /// <summary>Holds the cursor over a point for some seconds.</summary>
-    void Hover(float x, float y, float seconds)
-    {
-        _host.Execute($"mouse {x} {y}");
-        _host.Wait(seconds);
     }
 
     Worker SpawnWorker(string type, int upgradeId)
@@ -70,8 +40,6 @@ public class LandTests : IDisposable
         worker.transform.position = new Vector3(-3f, 0f, 0f);
         return worker;
     }
-
-    void NoExceptions() => Assert.Empty(EngineLoop.Exceptions);
 
     [Fact]
     public void StartBuildsTheLandAndCreatesTheSave()

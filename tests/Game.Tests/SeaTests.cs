@@ -13,11 +13,8 @@ using Xunit;
 /// thrown bags, seabirds, drift and decay, the bag pickup, fish and the shark, harpooners, fans, the mouse
 /// lightning, sea spots, the bubble-gum angel, thieves and monsters, and the sea's dressing.
 /// </summary>
-public class SeaTests : IDisposable
+public class SeaTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("sea").FullName;
-    readonly StringWriter _log = new StringWriter();
-    GameHost _host;
     GameManager _gm;
     SeaManager _sea;
 
@@ -26,19 +23,11 @@ public class SeaTests : IDisposable
         // Every node is open (level 0) and the gum is plenty, so a test buys the nodes it needs in the tree.
         TreeSave.Write(_dir, 1e12, Enumerable.Range(0, MainScene.NodeCount).Select(i => (i, 0)).ToArray());
         _host = GameHost.Start(_dir, _log);
-        _gm = Named<GameManager>("GameManager");
+        _gm = Gm;
         _sea = Named<SeaManager>("SeaManager");
         foreach (SpecialItem crate in All<SpecialItem>()) LeanPool.Despawn(crate.gameObject);
         Hover(30f, -20f, 0.5f);
     }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
-    }
-
-    static T Named<T>(string name) where T : UnityEngine.Object => MainScene.LastScene.Get<T>(name);
     static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
     static Material Electrified => Named<Material>("Material:Electrified");
 
@@ -58,12 +47,6 @@ public class SeaTests : IDisposable
     }
 
     void Spawn(string prefab, int levels) => Buy<SpawnMonster>(m => m.monster == Named<GameObject>(prefab), levels);
-
-    void Hover(float x, float y, float seconds)
-    {
-        _host.Execute($"mouse {x} {y}");
-        _host.Wait(seconds);
-    }
 
     void GoToSea()
     {
@@ -102,17 +85,6 @@ public class SeaTests : IDisposable
         }
         return condition();
     }
-
-    Item Drop(int id, float x, float y)
-    {
-        Item item = LeanPool.Spawn(Named<GameObject>("Item:" + id), new Vector3(x, y, 0f), Quaternion.identity).GetComponent<Item>();
-        item.SetStopAtY(y - 0.05f);
-        item.LaunchNoPhysics(Vector2.zero);
-        _host.Wait(0.1f);
-        return item;
-    }
-
-    void NoExceptions() => Assert.Empty(EngineLoop.Exceptions);
 
     // ===== J17 the sea =====
 

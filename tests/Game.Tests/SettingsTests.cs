@@ -11,18 +11,8 @@ using Xunit;
 /// reach GameManager and the save, sliders the mixer, the language and resolution dropdowns, the three-click reset
 /// that reloads the scene, the prompt's continue and reset, and F1's panel with its buttons.
 /// </summary>
-public class SettingsTests : IDisposable
+public class SettingsTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("settings").FullName;
-    readonly StringWriter _log = new StringWriter();
-    GameHost _host;
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
-    }
-
     void Start(bool demo = false)
     {
         _host = GameHost.Start(_dir, _log, demo);
@@ -37,11 +27,7 @@ public class SettingsTests : IDisposable
         }));
 
     string SavePath => Path.Combine(_dir, "SaveUpgrades.json");
-    SaveData Saved => JsonUtility.FromJson<SaveData>(File.ReadAllText(SavePath));
-    static GameManager Gm => MainScene.LastScene.Get<GameManager>("GameManager");
-    static T Shown<T>(string name) where T : VisualElement => UIHost.Find(name).OfType<T>().SingleOrDefault();
-    static int KidLevel => MainScene.LastScene.Get<UpgradesManager>("UpgradesManager")
-        .GetUpgradeFromSaveData(MainScene.LastScene.Get<UpgradeData>("Upgrade:0")).currentLevel;
+    SaveData Saved => JsonUtility.FromJson<SaveData>(File.ReadAllText(SavePath));    static T Shown<T>(string name) where T : VisualElement => UIHost.Find(name).OfType<T>().SingleOrDefault();
 
     static float Mixer(string name)
     {
@@ -166,10 +152,10 @@ public class SettingsTests : IDisposable
         _host.Execute("click continue");
         Assert.Null(Shown<Button>("continue"));
         Assert.True(Saved.seenDemoMigrationPrompt);
-        Assert.Equal((3, 500.0), (KidLevel, Gm.money));
+        Assert.Equal((3, 500.0), (CardLevel(0), Gm.money));
         Start();
         Assert.Null(Shown<Button>("continue"));
-        Assert.Equal(3, KidLevel);
+        Assert.Equal(3, CardLevel(0));
     }
 
     [Fact]
@@ -181,7 +167,7 @@ public class SettingsTests : IDisposable
         _host.Execute("click reset");
         _host.Wait(0.5f);
         Assert.True(before == null && Gm != null);
-        Assert.Equal((0, 0.0), (KidLevel, Gm.money));
+        Assert.Equal((0, 0.0), (CardLevel(0), Gm.money));
         Assert.Null(Shown<Button>("continue"));
         Assert.True(Saved.seenDemoMigrationPrompt);
         Assert.Empty(Saved.upgradeStates);

@@ -11,50 +11,26 @@ using Xunit;
 /// The shop (J12) and its upgrade logics (J14), played through the host's commands: buying one level or
 /// as many as the money allows, tabs, free levels, unlock chains, cost growth and tooltips.
 /// </summary>
-public class ShopTests : IDisposable
+public class ShopTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("shop").FullName;
-    readonly StringWriter _log = new StringWriter();
-    readonly GameHost _host;
-
     public ShopTests()
     {
         _host = GameHost.Start(_dir, _log);
         _host.Wait(0.5f);
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
-    }
-
-    static GameManager Gm => MainScene.LastScene.Get<GameManager>("GameManager");
-    static UpgradesManager Shop => MainScene.LastScene.Get<UpgradesManager>("UpgradesManager");
     static void SetMoney(double money) => Gm.AddMoney(money - Gm.money);
-    static int Level(int id) => Shop.GetUpgradeFromSaveData(MainScene.LastScene.Get<UpgradeData>("Upgrade:" + id)).currentLevel;
-
-    /// <summary>The shown card of that name (on the open tab).</summary>
-    static VisualElement Card(string name)
-        => UIHost.Find("button").FirstOrDefault(b => b.Q<Label>("upgradename").text == name);
 
     static string Text(string card, string label) => Card(card).Q<Label>(label).text;
-
-    void Buy(string card, bool ctrl = false)
-    {
-        int number = UIHost.Find("button").IndexOf(Card(card)) + 1;
-        Assert.True(number > 0, card + " is not shown");
-        _host.Execute("click button " + number + (ctrl ? " ctrl" : ""));
-    }
 
     [Fact]
     public void BuyingACardTakesItsCostAndRunsItsLogic()
     {
         _host.Execute("click upgrades");
         SetMoney(100);
-        Buy("Bigger Hands");
+        BuyCard("Bigger Hands");
         Assert.Equal(75, Gm.money);
-        Assert.Equal(1, Level(24));
+        Assert.Equal(1, CardLevel(24));
         Assert.Equal(3, Gm.mouseMaxHolding);
         Assert.Equal("1/5", Text("Bigger Hands", "upgradelevel"));
         Assert.Equal("$41", Text("Bigger Hands", "cost"));
@@ -65,14 +41,14 @@ public class ShopTests : IDisposable
     {
         _host.Execute("click upgrades");
         SetMoney(100);
-        Buy("Bigger Hands", ctrl: true);
+        BuyCard("Bigger Hands", ctrl: true);
         // 25, then floor(25 * 1.65) = 41; the next, 68, is more than the 34 left.
-        Assert.Equal(2, Level(24));
+        Assert.Equal(2, CardLevel(24));
         Assert.Equal(34, Gm.money);
         Assert.Equal(5, Gm.mouseMaxHolding);
         SetMoney(1e6);
-        Buy("Bigger Hands", ctrl: true);
-        Assert.Equal(5, Level(24));
+        BuyCard("Bigger Hands", ctrl: true);
+        Assert.Equal(5, CardLevel(24));
         Assert.Equal("MAX", Text("Bigger Hands", "cost"));
     }
 
@@ -100,13 +76,13 @@ public class ShopTests : IDisposable
     {
         Assert.Equal("FREE", Text("Kid", "cost"));
         SetMoney(0);
-        Buy("Kid");
-        Assert.Equal(1, Level(0));
+        BuyCard("Kid");
+        Assert.Equal(1, CardLevel(0));
         Assert.Equal(0, Gm.money);
         Assert.Equal(1, MainScene.LastScene.Get<GeneratorManager>("GeneratorManager").generatorsCount[0]);
         Assert.Equal("$10", Text("Kid", "cost"));
-        Buy("Kid");
-        Assert.Equal(1, Level(0));
+        BuyCard("Kid");
+        Assert.Equal(1, CardLevel(0));
     }
 
     [Fact]
@@ -116,14 +92,14 @@ public class ShopTests : IDisposable
         Assert.False(student.enabledSelf);
         Assert.True(UIHost.IsShown(student.Q("lock")));
         SetMoney(1000);
-        Buy("Kid");
+        BuyCard("Kid");
         // Level 1 opens the bottles' income card (given its first level) and badges the upgrades tab.
-        Assert.Equal(1, Level(MainScene.FirstIncomeCard));
+        Assert.Equal(1, CardLevel(MainScene.FirstIncomeCard));
         Assert.Single(UIHost.Find("newpopup"));
-        Buy("Kid");
-        Assert.Equal(0, Level(1));
-        Buy("Kid");
-        Assert.Equal(1, Level(1));
+        BuyCard("Kid");
+        Assert.Equal(0, CardLevel(1));
+        BuyCard("Kid");
+        Assert.Equal(1, CardLevel(1));
         Assert.True(Card("Student").enabledSelf);
         Assert.Equal(2, MainScene.LastScene.Get<GeneratorManager>("GeneratorManager").generatorsCount.Count);
         _host.Execute("click upgrades");
@@ -135,13 +111,13 @@ public class ShopTests : IDisposable
     public void CostGrowsByTheTabMultiplierAndRestartsAtAnOverride()
     {
         SetMoney(1e6);
-        Buy("Kid");
-        Buy("Kid");
+        BuyCard("Kid");
+        BuyCard("Kid");
         // Pollution cards grow by 1.15 a level past the free one: floor(10 * 1.15) = 11.
         Assert.Equal("$11", Text("Kid", "cost"));
-        for (int i = 2; i < 10; i++) Buy("Kid");
+        for (int i = 2; i < 10; i++) BuyCard("Kid");
         // From level 10 the base cost is 400: floor(400 * 1.15^-1) = 347.
-        Assert.Equal(10, Level(0));
+        Assert.Equal(10, CardLevel(0));
         Assert.Equal("$347", Text("Kid", "cost"));
     }
 
@@ -158,7 +134,7 @@ public class ShopTests : IDisposable
     [Fact]
     public void TooltipsFillLevelValueAndIncrement()
     {
-        Buy("Kid");
+        BuyCard("Kid");
         _host.Wait(1.2f);
         // The first pollution card counts one more than its level; a bottle is now worth 1 + 1 income.
         Assert.Equal("2 kids throw bottles worth $2 each", Card("Kid").tooltip);

@@ -12,18 +12,8 @@ using Xunit;
 /// bought for gum reveal their children and are saved, ctrl buys as many levels as the gum allows, demo locks, pan
 /// and zoom, the breathe hint, node 39's workers tab, the full-tree achievement, and the logics on purchase and load.
 /// </summary>
-public class SkillTreeTests : IDisposable
+public class SkillTreeTests : SceneTest
 {
-    readonly string _dir = Directory.CreateTempSubdirectory("tree").FullName;
-    readonly StringWriter _log = new StringWriter();
-    GameHost _host;
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.Delete(_dir, true);
-    }
-
     void Start(double gum, bool demo = false, params (int id, int level)[] nodes)
     {
         TreeSave.Write(_dir, gum, nodes);
@@ -31,7 +21,6 @@ public class SkillTreeTests : IDisposable
         _host.Wait(0.5f);
     }
 
-    static GameManager Gm => MainScene.LastScene.Get<GameManager>("GameManager");
     static SkillTreeManager Tree => MainScene.LastScene.Get<SkillTreeManager>("SkillTreeManager");
     static UpgradeState State(int id) => Tree.GetNodeUpgradeState(MainScene.LastScene.Get<NodeData>("Node:" + id));
     static VisualElement Root => MainScene.LastScene.Get<UIDocument>("SkillTreeUI").rootVisualElement;

@@ -85,8 +85,8 @@ public class DebugCheats : MonoBehaviour
     }
 
     /// <summary>
-    /// F1 shows and hides the panel. The measured rates are the positive deltas of each window
-    /// divided by its length.
+    /// F1 shows and hides the panel. Deltas older than the longest window are dropped; while the
+    /// panel shows, each window's rate is its positive deltas divided by its length.
     /// </summary>
     void Update()
     {
@@ -98,6 +98,7 @@ public class DebugCheats : MonoBehaviour
             _moneyDeltas.Dequeue();
         while (_gumDeltas.Count > 0 && now - _gumDeltas.Peek().time > MaxWindowSize)
             _gumDeltas.Dequeue();
+        if (!_showPanel) return;
         for (int i = 0; i < WindowSizes.Length; i++)
         {
             _actualMoneyPerSec[i] = SumSince(_moneyDeltas, now - WindowSizes[i]) / WindowSizes[i];

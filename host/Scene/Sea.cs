@@ -90,7 +90,8 @@ public static partial class MainScene
             SpriteChild(bird, "Seabird", 200).gameObject.AddComponent<PixelArtShadow>().offset = new Vector3(0f, -3f, 0f);
             Seabird seabird = bird.AddComponent<Seabird>();
             seabird.returnBagWeights = returnBags;
-            Set(seabird, "_dropBoundsXInspector", new Vector2(36f, 50f));
+            // A bird drops its bag once within 0.6 of its target, so the bags land between 36 and 50.
+            Set(seabird, "_dropBoundsXInspector", new Vector2(37f, 49f));
             Set(seabird, "_dropBoundsYInspector", new Vector2(-6f, 2f));
             Set(seabird, "_grabSound", Sound(bird, "GrabSound"));
             Set(seabird, "_dropSound", Sound(bird, "DropSound"));

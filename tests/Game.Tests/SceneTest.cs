@@ -16,7 +16,12 @@ public abstract class SceneTest : IDisposable
     protected readonly StringWriter _log = new StringWriter();
     protected GameHost _host;
 
-    protected SceneTest() { _dir = Directory.CreateTempSubdirectory(GetType().Name).FullName; }
+    /// <summary>The random numbers start from one seed, so a test plays the same game each run.</summary>
+    protected SceneTest()
+    {
+        _dir = Directory.CreateTempSubdirectory(GetType().Name).FullName;
+        UnityEngine.Random.InitState(1);
+    }
 
     public void Dispose()
     {

@@ -21,6 +21,8 @@ namespace UnityEngine
         internal const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static readonly List<GameObject> _objects = new List<GameObject>();
         static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
+        /// <summary>Awoken scripts whose Start has not run yet.</summary>
+        static readonly List<MonoBehaviour> _toStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> _invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly List<(Object obj, float at)> _delayedDestroys = new List<(Object, float)>();
@@ -96,6 +98,7 @@ namespace UnityEngine
             {
                 mb.awoken = true;
                 _behaviours.Add(mb);
+                _toStart.Add(mb);
                 CallMessage(mb, "Awake", null);
             }
             if (mb.enabledValue && !mb.destroyed && mb.gameObject.activeInHierarchy) CallMessage(mb, "OnEnable", null);
@@ -199,9 +202,12 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (MonoBehaviour mb in _behaviours.ToList())
+            if (_toStart.Count == 0) return;
+            foreach (MonoBehaviour mb in _toStart.ToList())
             {
-                if (mb.started || !mb.isActiveAndEnabled) continue;
+                if (mb.destroyed) { _toStart.Remove(mb); continue; }
+                if (!mb.isActiveAndEnabled) continue;
+                _toStart.Remove(mb);
                 mb.started = true;
                 CallMessage(mb, "Start", null);
             }
@@ -409,7 +415,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject go in _objects.Where(g => !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(go);
-            _objects.Clear(); _behaviours.Clear(); _coroutines.Clear(); _invokes.Clear();
+            _objects.Clear(); _behaviours.Clear(); _toStart.Clear(); _coroutines.Clear(); _invokes.Clear();
             _delayedDestroys.Clear(); _pendingDestroy.Clear(); assets.Clear(); Exceptions.Clear();
             _loading = 0; _fixedAccumulator = 0f; _sceneToLoad = null; QuitRequested = false;
             Time.ResetClock();

@@ -476,8 +476,9 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The item's gum value, plus the bubble-gum extra income for gum items, times the
-    /// super-pollution gum bonus percent for super-pollution items.
+    /// The item's gum value, plus the bubble-gum extra income for gum items, times the item's
+    /// gumAdditiveIncome percent (0 means unset), times the super-pollution gum bonus percent for
+    /// super-pollution items.
     /// </summary>
     public double CalculateItemBBGumIncome(Item item)
     {
@@ -491,6 +492,10 @@ public class GameManager : MonoBehaviour
         if (item.isBubbleGum)
         {
             value += data.bubbleGumExtraIncome;
+        }
+        if (data.gumAdditiveIncome != 0)
+        {
+            value *= data.gumAdditiveIncome / 100.0;
         }
         if (item.isSuperPollution)
         {

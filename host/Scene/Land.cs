@@ -239,7 +239,7 @@ public static partial class MainScene
         scene.Add("SpecialItem", Prefab(special));
     }
 
-    /// <summary>Ground, trees, a sign, a floating drone, clouds, the special-crate drop, turn and teleport zones.</summary>
+    /// <summary>Ground, trees, a sign, a floating drone (the "Player" the trees sort against), clouds, the special-crate drop, turn and teleport zones.</summary>
     static void BuildLandDressing(SceneContext scene)
     {
         GameObject land = Obj("Land", Vector3.zero);
@@ -266,7 +266,7 @@ public static partial class MainScene
         sign.AddComponent<TextMeshPro>().text = "RECYCLE!";
         sign.AddComponent<TextWave>();
 
-        GameObject drone = Obj("FloatingWorker", new Vector3(0f, 2f, 0f), land.transform);
+        GameObject drone = Obj("FloatingWorker", new Vector3(0f, 2f, 0f), land.transform, "Player");
         SpriteChild(drone, "Drone", 50);
         FloatingWorker floating = drone.AddComponent<FloatingWorker>();
         Set(floating, "boundsMin", new Vector3(-18f, -4f, 0f));

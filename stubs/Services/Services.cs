@@ -1,8 +1,9 @@
 // Stand-in for Unity Gaming Services: Unity.Services.Core (initialization), Unity.Services.Analytics
 // (custom events) and UnityEngine.UnityConsent (the player's consent). Events are kept, not sent: the
-// host and the tests read them.
+// host and the tests read them, and each one sent writes one line to the log.
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UnityConsent;
@@ -82,6 +83,8 @@ namespace Unity.Services.Analytics
 
         public void Flush()
         {
+            foreach (CustomEvent e in _queue)
+                Debug.Log("[Analytics] sent " + e.Name + " {" + string.Join(", ", e.Select(p => p.Key + "=" + p.Value)) + "}");
             Sent.AddRange(_queue);
             _queue.Clear();
         }

@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET (namespace Steamworks): a running Steam client with one signed-in user.
-// Achievements set and the stats stored are recorded for the host and the tests.
+// Achievements set and the stats stored are recorded for the host and the tests; each achievement stored
+// writes one line to the log, where a real client would show its pop-up.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -82,6 +83,7 @@ namespace Steamworks
         {
             SteamAPI.Require();
             StoreCalls.Add(_pending.ToArray());
+            foreach (string name in _pending) Debug.Log("[Steam] achievement unlocked: " + name);
             _pending.Clear();
             return true;
         }

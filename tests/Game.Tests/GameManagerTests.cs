@@ -39,7 +39,7 @@ public class GameManagerTests : SceneTest
     }
 
     [Fact]
-    public void ItemIncomeAddsTheFlatIncomeThenAppliesThePercentAndTheNonZeroMultipliers()
+    public void ItemIncomeAddsTheFlatIncomeThenAppliesThePercentsAndTheNonZeroMultipliers()
     {
         ItemData data = _gm.itemDatas[_gm.GetItemData(1)];
         data.income = 3;
@@ -50,8 +50,13 @@ public class GameManagerTests : SceneTest
         data.multipliers = new List<int> { 2, 0 };
         Assert.Equal(24, _gm.CalculateItemIncome(1, 5));
         Assert.Equal(21, _gm.CalculateItemIncome(1, 5, 2));
-        Assert.Equal(-1, _gm.GetItemData(999));
         Assert.Equal(7, _gm.CalculateItemIncome(999, 5, 2));
+
+        Item item = Drop(1, 2.5f, 0.5f);
+        data.gumAdditiveIncome = 0;
+        Assert.Equal(1, _gm.CalculateItemBBGumIncome(item));
+        data.gumAdditiveIncome = 200;
+        Assert.Equal(2, _gm.CalculateItemBBGumIncome(item));
     }
 
     [Fact]

@@ -397,6 +397,10 @@ public class LandTests : SceneTest
         Assert.All(UnityEngine.Object.FindObjectsByType<RandomSprite>(FindObjectsSortMode.None).Where(r => r.name == "Tree"),
             r => Assert.StartsWith("Tree", r.GetComponent<SpriteRenderer>().sprite.name));
         Assert.Equal(11f, Camera.main.orthographicSize);
+        // Trees sort against the drone tagged "Player" (y within -4..5): the one above it draws behind, the one below in front.
+        SpriteDepth[] depths = UnityEngine.Object.FindObjectsByType<SpriteDepth>(FindObjectsSortMode.None);
+        Assert.Equal("Default", depths.Single(d => d.transform.position.y == 7f).GetComponent<SpriteRenderer>().sortingLayerName);
+        Assert.Equal("Above All", depths.Single(d => d.transform.position.y == -6f).GetComponent<SpriteRenderer>().sortingLayerName);
         Assert.True(ShadowManager.Instance.transform.childCount > 5);
         _host.Wait(20f);
         // The skill tree hides the land and its generators, and shows them again once closed.

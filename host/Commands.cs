@@ -70,24 +70,15 @@ public partial class GameHost
     }
 
     /// <summary>
-    /// Presses a button of the immediate-mode panel (DebugCheats) named by the words after `click`; a last
-    /// word left over is typed first into the text field just before that button ("click Add money 500").
+    /// Presses a button of the immediate-mode panel (DebugCheats) named by the words after `click`.
     /// </summary>
     bool PressGuiButton(string[] a)
     {
-        var controls = GUIHost.Controls.ToList();
-        for (int words = a.Length - 1; words >= 1; words--)
-        {
-            string text = string.Join(" ", a.Skip(1).Take(words));
-            int at = controls.IndexOf(("button", text));
-            if (at < 0 || a.Length - 1 - words > 1) continue;
-            if (a.Length - 1 > words && at > 0 && controls[at - 1].kind == "textfield")
-                GUIHost.Type(controls.Take(at - 1).Count(c => c.kind == "textfield"), a[^1]);
-            GUIHost.Press(text);
-            Wait(FrameTime);
-            return true;
-        }
-        return false;
+        string text = string.Join(" ", a.Skip(1));
+        if (!GUIHost.Controls.Contains(("button", text))) return false;
+        GUIHost.Press(text);
+        Wait(FrameTime);
+        return true;
     }
 
     void Act<T>(string[] a, Func<T, bool> action) where T : VisualElement

@@ -60,7 +60,11 @@ public class Cleaner : MonoBehaviour
         {
             // Once storage is full it walks off along +x instead of collecting, to a point 50 units
             // right of where it filled up, and is removed there.
-            if (!_leaving) { _leaving = true; _exitPoint = transform.position + new Vector3(50, 0, 0); }
+            if (!_leaving)
+            {
+                _leaving = true;
+                _exitPoint = transform.position + new Vector3(50, 0, 0);
+            }
             Vector3 pos = Vector3.MoveTowards(transform.position, _exitPoint, speed * Time.deltaTime);
             transform.position = pos;
             float distanceFrame = Vector3.Distance(transform.position, _exitPoint);

@@ -187,8 +187,14 @@ public class SaveSystem : MonoBehaviour
         // Fields absent from the JSON keep their SaveData initial values, so older files pick up
         // new fields with those defaults.
         SaveData parsedData;
-        try { parsedData = JsonUtility.FromJson<SaveData>(json); }
-        catch (System.ArgumentException) { parsedData = null; }
+        try
+        {
+            parsedData = JsonUtility.FromJson<SaveData>(json);
+        }
+        catch (System.ArgumentException)
+        {
+            parsedData = null;
+        }
 
         if (parsedData == null)
         {

@@ -6,6 +6,9 @@ public enum UpgradeType
     Pollution,
     Upgrade,
     Worker,
+    /// <summary>
+    /// Empty serves as the unset choice for the second popup type.
+    /// </summary>
     Empty,
     Sea,
     SkillTree

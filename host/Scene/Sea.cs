@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using MoreMountains.Feedbacks;
 using UnityEngine;
 
-// Names this part registers in SceneContext (scene.Get<T>(name)); /work/notes-sea.md says which logic needs which:
+// Names this part registers in SceneContext (scene.Get<T>(name)):
 //   "SeaManager", "SeaPickupArea" (the sea's bag pickup, column center), "ThrowZone" (ThrowTrashBag),
 //   "Seabird:0", "Seabird:1", "BackgroundDrifter", "SeaItem:<id>" (sea item prefabs, ids in MainScene.SeaItems),
 //   "Prefab:SeaPickupArea" (AddPickupArea), "Prefab:LightningSpot", "Logic:LightningSpot", "Prefab:Electric",

@@ -73,7 +73,7 @@ namespace UnityEngine
 
         internal static bool IsSerialized(FieldInfo f)
             => !f.IsStatic && !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized
-               && (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true))
+               && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
                && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 
         static readonly HashSet<Type> CoreBases = new HashSet<Type>

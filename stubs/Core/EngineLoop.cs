@@ -24,7 +24,7 @@ namespace UnityEngine
         /// <summary>Awoken scripts whose Start has not run yet.</summary>
         static readonly List<MonoBehaviour> _toStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> _coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour owner, string method, float at, float repeat)> _invokes = new List<(MonoBehaviour, string, float, float)>();
+        static readonly List<(MonoBehaviour owner, string method, float at)> _invokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<(Object obj, float at)> _delayedDestroys = new List<(Object, float)>();
         static readonly HashSet<Object> _pendingDestroy = new HashSet<Object>();
         static readonly Dictionary<HookPhase, List<Action>> _hooks = new Dictionary<HookPhase, List<Action>>();
@@ -83,7 +83,6 @@ namespace UnityEngine
             if (--_loading > 0) return;
             foreach (GameObject go in SceneObjects().ToList())
                 if (go.activeInHierarchy) Wake(go);
-            SceneManagement.SceneManager.RaiseLoaded();
         }
 
         static void Wake(GameObject go)
@@ -238,13 +237,11 @@ namespace UnityEngine
                 ForEachBehaviour("FixedUpdate");
                 RunHooks(HookPhase.Physics);
                 InFixedStep = false;
-                StepCoroutines(c => c.waiting is WaitForFixedUpdate);
             }
             RunStarts();
             ForEachBehaviour("Update");
             StepCoroutines(c => c.waiting == null || (c.waiting is WaitForSeconds && Time.time >= c.waitUntil)
-                || (c.waiting is WaitForSecondsRealtime && Time.unscaledTime >= c.waitUntil)
-                || (c.waiting is Coroutine other && other.done) || (c.waiting is AsyncOperation op && op.isDone));
+                || (c.waiting is Coroutine other && other.done));
             RunInvokes();
             ForEachBehaviour("LateUpdate");
             RunHooks(HookPhase.Tweens);
@@ -304,7 +301,6 @@ namespace UnityEngine
                     if (cur is IEnumerator nested) { co.stack.Push(nested); continue; }
                     co.waiting = cur;
                     if (cur is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
-                    if (cur is WaitForSecondsRealtime wr) co.waitUntil = Time.unscaledTime + wr.seconds;
                     return;
                 }
             }
@@ -313,14 +309,11 @@ namespace UnityEngine
             if (co.done || co.stopped) co.owner?.coroutines.Remove(co);
         }
 
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float repeat)
-            => _invokes.Add((owner, method, Time.time + time, repeat));
+        internal static void Invoke(MonoBehaviour owner, string method, float time)
+            => _invokes.Add((owner, method, Time.time + time));
 
         internal static void CancelInvoke(MonoBehaviour owner, string method)
             => _invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-            => _invokes.Any(i => i.owner == (object)owner && i.method == method);
 
         static void RunInvokes()
         {
@@ -328,7 +321,6 @@ namespace UnityEngine
             {
                 if (Time.time < inv.at || !_invokes.Remove(inv)) continue;
                 if (inv.owner == null) continue;
-                if (inv.repeat > 0f) _invokes.Add((inv.owner, inv.method, inv.at + inv.repeat, inv.repeat));
                 CallMessage(inv.owner, inv.method, null);
             }
         }

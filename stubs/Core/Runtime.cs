@@ -12,24 +12,22 @@ namespace UnityEngine
     /// </summary>
     public static class Time
     {
-        static float _time, _unscaled, _delta, _unscaledDelta;
+        static float _time, _unscaled, _delta;
         public static float time => _time;
         public static float unscaledTime => _unscaled;
         public static float deltaTime => EngineLoop.InFixedStep ? fixedDeltaTime : _delta;
-        public static float unscaledDeltaTime => _unscaledDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => _unscaled;
 
         internal static void Advance(float dt)
         {
             frameCount++;
-            _unscaledDelta = dt; _unscaled += dt;
+            _unscaled += dt;
             _delta = dt * timeScale; _time += _delta;
         }
 
-        internal static void ResetClock() { _time = _unscaled = _delta = _unscaledDelta = 0f; frameCount = 0; timeScale = 1f; }
+        internal static void ResetClock() { _time = _unscaled = _delta = 0f; frameCount = 0; timeScale = 1f; }
     }
 
     /// <summary>
@@ -77,23 +75,16 @@ namespace UnityEngine
         public static void DrawLine(Vector3 a, Vector3 b, Color color = default, float duration = 0f) { }
     }
 
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer, WebGLPlayer }
-
     /// <summary>
     /// The running program: data folder, links opened, quit.
     /// </summary>
     public static class Application
     {
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-standin");
-        public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0";
-        public static int targetFrameRate { get; set; } = -1;
-        public static readonly List<string> OpenedUrls = new List<string>();
-        public static event Action quitting;
-        public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("OpenURL " + url); }
-        public static void Quit() { EngineLoop.Quit(); quitting?.Invoke(); }
+        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
+        public static void Quit() => EngineLoop.Quit();
     }
 
     /// <summary>
@@ -125,9 +116,6 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
-        public static void SetInt(string key, int value) => Values[key] = value.ToString();
-        public static void DeleteKey(string key) => Values.Remove(key);
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
@@ -135,7 +123,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, Tab, Escape, LeftAlt, RightAlt, LeftControl, RightControl, LeftShift, Space, F1, Mouse0, Mouse1 }
+    public enum KeyCode { None, Tab, Escape, LeftAlt, RightAlt, LeftControl, RightControl, LeftShift, Space, F1 }
 
     /// <summary>
     /// Keyboard and mouse state, set by the host between frames.
@@ -143,20 +131,16 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
-        static readonly Dictionary<KeyCode, int> _downFrame = new Dictionary<KeyCode, int>(), _upFrame = new Dictionary<KeyCode, int>();
+        static readonly Dictionary<KeyCode, int> _downFrame = new Dictionary<KeyCode, int>();
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
         public static bool GetKey(KeyCode key) => _held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetKeyUp(KeyCode key) => _upFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetMouseButton(int button) => _held.Contains(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
         /// <summary>Presses a key: down in the next frame, held until released.</summary>
         public static void Press(KeyCode key) { _held.Add(key); _downFrame[key] = Time.frameCount + 1; }
-        /// <summary>Releases a key: up in the next frame.</summary>
-        public static void Release(KeyCode key) { _held.Remove(key); _upFrame[key] = Time.frameCount + 1; }
-        internal static void Clear() { _held.Clear(); _downFrame.Clear(); _upFrame.Clear(); mousePosition = default; mouseScrollDelta = default; }
+        /// <summary>Releases a key.</summary>
+        public static void Release(KeyCode key) => _held.Remove(key);
+        internal static void Clear() { _held.Clear(); _downFrame.Clear(); mousePosition = default; }
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -176,11 +160,10 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
         public static void SetResolution(int w, int h, FullScreenMode mode)
         {
-            width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed;
+            width = w; height = h; fullScreen = mode != FullScreenMode.Windowed;
         }
     }
 
@@ -189,14 +172,9 @@ namespace UnityEngine
     /// </summary>
     public partial class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
-        public Color backgroundColor;
         public float depth;
-        public int cullingMask = -1;
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         public static Camera main
             => FindObjectsByType<Camera>(FindObjectsSortMode.None).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
@@ -214,9 +192,6 @@ namespace UnityEngine
             Vector3 c = transform.position;
             return new Vector3(((p.x - c.x) / w + 1f) / 2f * Screen.width, ((p.y - c.y) / h + 1f) / 2f * Screen.height, p.z - c.z);
         }
-
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
-        public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
     }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
@@ -230,31 +205,16 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class SerializeReference : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
     public abstract class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)]
-    public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)]
     public class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height = 8f) { } }
-    [AttributeUsage(AttributeTargets.Field)]
-    public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines = 3, int maxLines = 3) { } }
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
-    [AttributeUsage(AttributeTargets.Class)]
-    public class DisallowMultipleComponent : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
         public int order { get; set; }
     }
 
@@ -293,11 +253,8 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded => true;
         public bool IsValid() => name != null;
     }
-
-    public enum LoadSceneMode { Single, Additive }
 
     /// <summary>
     /// Loads scenes through the host's loader (EngineLoop.SceneLoader), at the end of the frame.
@@ -306,11 +263,9 @@ namespace UnityEngine.SceneManagement
     {
         public static readonly List<string> Scenes = new List<string> { "Main" };
         static Scene _active = new Scene { name = "Main", buildIndex = 0 };
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => _active;
         public static void LoadScene(int buildIndex) => LoadScene(Scenes[buildIndex]);
         public static void LoadScene(string sceneName) => EngineLoop.RequestScene(sceneName);
         internal static void SetActive(string name) => _active = new Scene { name = name, buildIndex = Math.Max(0, Scenes.IndexOf(name)) };
-        internal static void RaiseLoaded() => sceneLoaded?.Invoke(_active, LoadSceneMode.Single);
     }
 }

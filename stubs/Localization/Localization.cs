@@ -106,10 +106,7 @@ namespace UnityEngine.Localization.Tables
 namespace UnityEngine.Localization.Components
 {
     /// <summary>
-    /// A component holding a localized string for its object.
+    /// A component showing a localized string on its object; the scripts only import its namespace.
     /// </summary>
-    public class LocalizeStringEvent : MonoBehaviour
-    {
-        public LocalizedString StringReference;
-    }
+    public class LocalizeStringEvent : MonoBehaviour { }
 }

@@ -3,7 +3,6 @@
 // namespaces the scripts only import (UnityEngine.Events, .EventSystems, .Assertions, .Rendering), and the
 // [MovedFrom] attribute of UnityEngine.Scripting.APIUpdating.
 using System;
-using System.Diagnostics;
 using UnityEngine;
 
 #pragma warning disable CS8981 // the package's lower-case type name
@@ -24,28 +23,18 @@ namespace Unity.Mathematics
 namespace Unity.Profiling
 {
     /// <summary>
-    /// A named profiler sample: counts its scopes and adds up their time, for whoever reads it.
+    /// A named profiler sample; there is no profiler here, so its scopes only mark the code.
     /// </summary>
     public readonly struct ProfilerMarker
     {
-        readonly Sample _sample;
-        public ProfilerMarker(string name) { _sample = new Sample { name = name }; }
-
-        public string Name => _sample.name;
-        public long Count => _sample.count;
-        public TimeSpan Total => Stopwatch.GetElapsedTime(0, _sample.ticks);
+        public ProfilerMarker(string name) { }
 
         /// <summary>Starts a sample that ends when the scope is disposed (`using (marker.Auto())`).</summary>
-        public AutoScope Auto() => new AutoScope(_sample);
-
-        internal sealed class Sample { public string name; public long ticks, count; }
+        public AutoScope Auto() => default;
 
         public readonly struct AutoScope : IDisposable
         {
-            readonly Sample _sample;
-            readonly long _start;
-            internal AutoScope(Sample sample) { _sample = sample; _start = Stopwatch.GetTimestamp(); }
-            public void Dispose() { _sample.ticks += Stopwatch.GetTimestamp() - _start; _sample.count++; }
+            public void Dispose() { }
         }
     }
 }
@@ -70,14 +59,8 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.Assertions
 {
-    /// <summary>Development checks: a failed one logs an assertion error.</summary>
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Debug.LogError("Assertion failed: " + (message ?? "value was false"));
-        }
-    }
+    /// <summary>Development checks; the scripts only import the namespace.</summary>
+    public static class Assert { }
 }
 
 namespace UnityEngine.Rendering

@@ -33,10 +33,8 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => _parameters[id] = value;
         public void SetInteger(string name, int value) => _parameters[StringToHash(name)] = value;
         public void SetInteger(int id, int value) => _parameters[id] = value;
-        /// <summary>A trigger stays set (reads true with GetBool): nothing consumes it here.</summary>
+        /// <summary>A trigger stays set: nothing consumes it here.</summary>
         public void SetTrigger(string name) => _parameters[StringToHash(name)] = true;
-        public bool GetBool(string name) => _parameters.TryGetValue(StringToHash(name), out object v) && v is bool b && b;
-        public int GetInteger(string name) => _parameters.TryGetValue(StringToHash(name), out object v) && v is int i ? i : 0;
 
         public void Play(int stateNameHash, int layer, float normalizedTime) => playedState = (stateNameHash, layer, normalizedTime);
         public void Update(float deltaTime) { }

@@ -10,14 +10,10 @@ namespace UnityEngine
     /// </summary>
     public class Sprite : Object
     {
-        public float pixelsPerUnit { get; private set; } = 100f;
         /// <summary>The local box, centred on the pivot.</summary>
         public Bounds bounds { get; private set; }
-        /// <summary>The area in the (absent) texture, in pixels.</summary>
-        public Rect rect => new Rect(0f, 0f, bounds.size.x * pixelsPerUnit, bounds.size.y * pixelsPerUnit);
 
-        public static Sprite Create(string name, Vector2 size, float pixelsPerUnit = 100f)
-            => new Sprite { name = name, pixelsPerUnit = pixelsPerUnit, bounds = new Bounds(Vector3.zero, size) };
+        public static Sprite Create(string name, Vector2 size) => new Sprite { name = name, bounds = new Bounds(Vector3.zero, size) };
     }
 
     /// <summary>

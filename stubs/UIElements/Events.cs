@@ -17,13 +17,10 @@ namespace UnityEngine.UIElements
     {
         public VisualElement target { get; set; }
         public VisualElement currentTarget { get; internal set; }
-        public bool isPropagationStopped { get; private set; }
         public virtual bool bubbles => true;
         public virtual bool tricklesDown => true;
         /// <summary>True when disabled elements do not receive the event.</summary>
         internal virtual bool skipsDisabled => false;
-
-        public void StopPropagation() => isPropagationStopped = true;
     }
 
     /// <summary>
@@ -35,9 +32,7 @@ namespace UnityEngine.UIElements
         public Vector3 localPosition { get; internal set; }
         public Vector3 deltaPosition { get; set; }
         public int button { get; set; }
-        public int pointerId { get; set; }
         public bool ctrlKey { get; set; }
-        public bool actionKey => ctrlKey;
         internal override bool skipsDisabled => true;
     }
 

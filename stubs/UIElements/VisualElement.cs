@@ -122,10 +122,6 @@ namespace UnityEngine.UIElements
         public void AddToClassList(string className) { if (!_classes.Contains(className)) _classes.Add(className); }
         public void RemoveFromClassList(string className) => _classes.Remove(className);
         public bool ClassListContains(string className) => _classes.Contains(className);
-        public void EnableInClassList(string className, bool enable)
-        {
-            if (enable) AddToClassList(className); else RemoveFromClassList(className);
-        }
 
         // ----- bindings: no binding is ever set up through this stand-in -----
 
@@ -237,11 +233,11 @@ namespace UnityEngine.UIElements
             var path = new List<VisualElement>();
             for (VisualElement e = evt.target._parent; e != null; e = e._parent) path.Add(e);
             if (evt.tricklesDown)
-                for (int i = path.Count - 1; i >= 0 && !evt.isPropagationStopped; i--) path[i].Invoke(evt, true);
-            if (!evt.isPropagationStopped) evt.target.Invoke(evt, true);
-            if (!evt.isPropagationStopped) evt.target.Invoke(evt, false);
+                for (int i = path.Count - 1; i >= 0; i--) path[i].Invoke(evt, true);
+            evt.target.Invoke(evt, true);
+            evt.target.Invoke(evt, false);
             if (evt.bubbles)
-                foreach (VisualElement e in path) { if (evt.isPropagationStopped) break; e.Invoke(evt, false); }
+                foreach (VisualElement e in path) e.Invoke(evt, false);
             evt.currentTarget = null;
         }
 

@@ -189,7 +189,7 @@ public class LandTests : SceneTest
     }
 
     [Fact]
-    public void GumCarPaysTheGumThreeTimes()
+    public void GumCarIsSentOnceBubbleGumCarsAreUnlocked()
     {
         _gm.canSpawnBubbleGumCar = true;
         _gm.bubbleGumUnlocked = true;

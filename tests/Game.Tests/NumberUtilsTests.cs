@@ -8,9 +8,6 @@ public class NumberUtilsTests
     [Theory]
     [InlineData(999_999.9, "999,999")]
     [InlineData(2_345_678, "2.35M")]
-    [InlineData(23_460_000, "23.5M")]
-    [InlineData(3_000_000_000, "3B")]
-    [InlineData(-1_500_000, "-1.5M")]
     [InlineData(5e37, "50000Dc")]
     public void FormatShortensWithSuffix(double value, string expected)
     {

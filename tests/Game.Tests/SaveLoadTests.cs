@@ -90,10 +90,12 @@ public class SaveLoadTests : SceneTest
         Assert.DoesNotContain(UIHost.Find("upgradename"), l => ((Label)l).text == "Bubble Gum");
     }
 
-    [Fact]
-    public void BlankSaveIsReplacedByAFreshOne()
+    [Theory]
+    [InlineData("  \n")]
+    [InlineData("{\"money\": 12,")]
+    public void BlankOrBrokenSaveIsReplacedByAFreshOne(string content)
     {
-        File.WriteAllText(SavePath, "  \n");
+        File.WriteAllText(SavePath, content);
         _host = GameHost.Start(_dir, _log);
         _host.Wait(0.5f);
         Assert.Equal(0, Gm.money);

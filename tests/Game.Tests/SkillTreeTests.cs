@@ -184,9 +184,9 @@ public class SkillTreeTests : SceneTest
     public void MaxingTheLastNodeUnlocksTheFullTreeAchievement()
     {
         Start(1e6);
-        var max = MainScene.LastScene.Get<SkillTreeList>("SkillTreeList").nodeDatas
-            .Select(n => (n.id, n.id == MainScene.FirstNode ? 4 : n.upgradeData.maxLevel)).ToArray();
-        Start(1e6, false, max);
+        // Every node at its last level but the root, one level short.
+        foreach (NodeData node in MainScene.LastScene.Get<SkillTreeList>("SkillTreeList").nodeDatas)
+            State(node.id).currentLevel = node.id == MainScene.FirstNode ? 4 : node.upgradeData.maxLevel;
         Assert.DoesNotContain("ACH_FULL_SKILL_TREE", SteamUserStats.AchievementsSet);
         _host.Execute("key Tab");
         Buy(MainScene.FirstNode);

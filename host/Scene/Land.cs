@@ -163,18 +163,24 @@ public static partial class MainScene
 
     static PickupArea LandPickupArea(Vector3 position)
     {
-        GameObject go = Obj("LandPickupArea", position);
+        PickupArea area = PickupAreaObject("LandPickupArea", position, 2.5f, PickupTarget.Items, "PickupTruck");
+        Set(area, "pickupSound", Sound(area.gameObject, "PickupSound"));
+        Set(area, "storageFullSound", Sound(area.gameObject, "StorageFullSound"));
+        return area;
+    }
+
+    /// <summary>A pickup area of that reach and target: its trigger circle, and an animated sprite of that art.</summary>
+    static PickupArea PickupAreaObject(string name, Vector3 position, float radius, PickupTarget target, string art)
+    {
+        GameObject go = Obj(name, position);
         CircleCollider2D circle = go.AddComponent<CircleCollider2D>();
-        circle.radius = 2.5f;
+        circle.radius = radius;
         circle.isTrigger = true;
         PickupArea area = go.AddComponent<PickupArea>();
         Set(area, "areaCollider", circle);
-        Set(area, "target", PickupTarget.Items);
-        Set(area, "radius", 2.5f);
-        SpriteRenderer sprite = SpriteChild(go, "PickupTruck");
-        Set(area, "animator", sprite.gameObject.AddComponent<Animator>());
-        Set(area, "pickupSound", Sound(go, "PickupSound"));
-        Set(area, "storageFullSound", Sound(go, "StorageFullSound"));
+        Set(area, "target", target);
+        Set(area, "radius", radius);
+        Set(area, "animator", SpriteChild(go, art).gameObject.AddComponent<Animator>());
         return area;
     }
 

@@ -135,19 +135,11 @@ public static partial class MainScene
     /// <summary>A pickup for drowned bags: a boat with a 3-unit reach that slides away when its storage is full.</summary>
     static PickupArea SeaPickupArea(Vector3 position, bool columnCenter)
     {
-        GameObject go = Obj("SeaPickupArea", position);
-        CircleCollider2D circle = go.AddComponent<CircleCollider2D>();
-        circle.radius = 3f;
-        circle.isTrigger = true;
-        PickupArea area = go.AddComponent<PickupArea>();
-        Set(area, "areaCollider", circle);
-        Set(area, "target", PickupTarget.TrashBags);
-        Set(area, "radius", 3f);
+        PickupArea area = PickupAreaObject("SeaPickupArea", position, 3f, PickupTarget.TrashBags, "PickupBoat");
         Set(area, "isColumnCenter", columnCenter);
         Set(area, "columnSpacing", 4.5f);
-        Set(area, "animator", SpriteChild(go, "PickupBoat").gameObject.AddComponent<Animator>());
         foreach (string sound in new[] { "pickupSound", "pickupSound2", "sharkPickupSound", "storageFullSound" })
-            Set(area, sound, Sound(go, sound));
+            Set(area, sound, Sound(area.gameObject, sound));
         return area;
     }
 

@@ -686,8 +686,13 @@ public class Bin : MonoBehaviour
         _gameManager.AddMoney(moneys);
         AccumulateGainFeedback(moneys, feedbackPos);
 
-        // The instant path grants exactly 1 gum per item, not CalculateItemBBGumIncome. Five items
-        // give 5 gum.
+        // Once bubble gum is unlocked, the instant path grants exactly 1 gum per item, not
+        // CalculateItemBBGumIncome. Five items give 5 gum.
+        if (!_gameManager.bubbleGumUnlocked)
+        {
+            return;
+        }
+
         _gameManager.AddGum(trashItems);
         if (trashItems > 0)
         {

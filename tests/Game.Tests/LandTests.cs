@@ -345,6 +345,7 @@ public class LandTests : SceneTest
         _host.Wait(0.2f);
         Assert.False(item.gameObject.activeSelf);
         Assert.Equal(3, _gm.money);
+        Assert.Equal(0, _gm.gum);
         Assert.Equal(1, GameStats.TrashAddedToBin);
         for (int i = 0; i < _gm.PickupStorage - 1; i++) Drop(0, center.x, center.y + 0.5f);
         _host.Wait(2.2f);

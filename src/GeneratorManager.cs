@@ -60,7 +60,7 @@ public class GeneratorManager : MonoBehaviour
 
     public static void EnqueueSpawn(Action action)
     {
-        action?.Invoke();
+        if (action != null) _spawnQueue.Enqueue(action);
     }
 
     public static void EnqueueItemSpawn(Generator generator)

@@ -82,6 +82,20 @@ public class LandTests : SceneTest
     }
 
     [Fact]
+    public void SpawnsAskedTogetherRunAFewAFrame()
+    {
+        for (int i = 0; i < 13; i++)
+            GeneratorManager.Instance.SpawnGenerator(Named<GameObject>("Generator:0"), new UpgradeState { id = 1, currentLevel = 13 }, 6f);
+        _host.Wait(GameHost.FrameTime);
+        // At most 12 a frame; until the queue is empty the generators throw nothing.
+        Assert.True(GeneratorManager.IsRestoring);
+        Assert.InRange(UnityEngine.Object.FindObjectsByType<Generator>(FindObjectsSortMode.None).Length, 2, 12);
+        _host.Wait(0.2f);
+        Assert.False(GeneratorManager.IsRestoring);
+        Assert.Equal(13, UnityEngine.Object.FindObjectsByType<Generator>(FindObjectsSortMode.None).Length);
+    }
+
+    [Fact]
     public void UnlockedGumTurnsNewItemsToGum()
     {
         _gm.bubbleGumUnlocked = true;

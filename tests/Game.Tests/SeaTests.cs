@@ -382,6 +382,7 @@ public class SeaTests : SceneTest
     {
         Item item = Drop(2, 2f, -2f);
         Spawn("Prefab:Thief", 1);
+        _host.Wait(GameHost.FrameTime);
         Thief thief = Assert.Single(All<Thief>());
         Assert.True(WaitFor(() => item.grabbable.beingStolen, 8f));
         Assert.True(WaitFor(() => !thief.gameObject.activeSelf, 20f));

@@ -529,12 +529,12 @@ public class ItemBehaviorManager : MonoBehaviour
 		if (item.IsDiamond())
 			return;
 
-		// Example: gum 3 becomes 30.
-		item.gumValue *= 10;
-
 		Bin targetBin = FindClosestBin(item.transform.position);
 		if (targetBin == null)
 			return;
+
+		// Example: gum 3 becomes 30.
+		item.gumValue *= 10;
 
 		// The shared list is cleared and refilled on each call, so it holds only this item when
 		// passed to AddTrash.

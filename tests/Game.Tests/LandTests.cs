@@ -249,6 +249,13 @@ public class LandTests : SceneTest
         Hover(30f, -20f, 0.5f);
         Assert.Equal(3, GameStats.TrashAddedToBin);
         Assert.Contains(GameObject.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == "Explosion(Clone)");
+        // With the bin full, a neighbour the chain reaches stays where it lies and keeps its gum.
+        _bin.trashCount = _bin.maxTrashCount - 1;
+        Item neighbour = Drop(0, 2.5f, 0f);
+        Drop(4, 0f, 0f);
+        Hover(0f, 0f, 0.1f);
+        Hover(30f, -20f, 0.5f);
+        Assert.Equal(1, neighbour.gumValue);
     }
 
     [Fact]

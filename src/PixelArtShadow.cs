@@ -60,9 +60,9 @@ public class PixelArtShadow : MonoBehaviour
         // The shadow sits under the manager rather than the owner, so the owner's scale and
         // flipping never reach it, and it must be destroyed separately.
         _shadowTransform.SetParent(ShadowManager.GetOrCreate().transform, false);
-        _shadowTransform.localScale = new Vector3(1f, 0.5f, 1f);
+        _shadowTransform.localScale = new Vector3(1f, squash, 1f);
         // Euler(0, 180, 180) equals a 180° turn about X, so the shadow is drawn upside down; the Y
-        // scale of 0.5 halves its height, e.g. 32 units become 16.
+        // scale of squash flattens it: the default 0.5 halves its height, e.g. 32 units become 16.
         _shadowTransform.SetPositionAndRotation(transform.position + offset, Quaternion.Euler(0f, 180f, 180f));
 
         shadowSprite.sprite = _spriteRenderer.sprite;
@@ -75,7 +75,7 @@ public class PixelArtShadow : MonoBehaviour
         EnsureShadow();
         if (_shadowTransform != null)
         {
-            _shadowTransform.localScale = new Vector3(1f, 0.5f, 1f);
+            _shadowTransform.localScale = new Vector3(1f, squash, 1f);
             _shadowTransform.SetPositionAndRotation(transform.position + offset, Quaternion.Euler(0f, 180f, 180f));
         }
         RefreshRendererVisibility();

@@ -432,6 +432,11 @@ public class LandTests : SceneTest
         Assert.False(tree.enabled || generator.GetComponentInChildren<SpriteRenderer>().enabled);
         _host.Execute("key Tab");
         Assert.True(tree.enabled && generator.GetComponentInChildren<SpriteRenderer>().enabled);
+        // A squash set on the prefab flattens the shadows of its items by that much.
+        BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+        typeof(PixelArtShadow).GetField("squash", field).SetValue(Named<GameObject>("Item:1").GetComponentInChildren<PixelArtShadow>(true), 0.3f);
+        PixelArtShadow shadow = Drop(1, 0f, 0f).GetComponentInChildren<PixelArtShadow>();
+        Assert.Equal(0.3f, ((Transform)typeof(PixelArtShadow).GetField("_shadowTransform", field).GetValue(shadow)).localScale.y);
         NoExceptions();
     }
 }

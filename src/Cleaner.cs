@@ -47,6 +47,8 @@ public class Cleaner : MonoBehaviour
     }
     void Move()
     {
+        // The target may be gone (another cleaner ate it); then the nearest item is sought again.
+        if (closestItem == null && !_isGrabbing) closestItem = FindClosestItem();
         if (closestItem == null) return;
 
         if (storage < maxStorage)

@@ -415,6 +415,23 @@ public class SeaTests : SceneTest
         NoExceptions();
     }
 
+    [Fact]
+    public void ACleanerWhoseItemIsEatenByAnotherSeeksTheNext()
+    {
+        Spawn("Prefab:Monster", 2);
+        _host.Wait(0.1f);
+        Cleaner[] raccoons = All<Cleaner>();
+        raccoons[0].transform.position = new Vector3(-10f, 0f, 0f);
+        raccoons[1].transform.position = new Vector3(0f, 0f, 0f);
+        // Both go for it; the nearer one eats it.
+        Item first = Drop(0, 0.5f, 0f);
+        Assert.True(WaitFor(() => first == null, 1f));
+        Item next = Drop(0, -12f, 0f);
+        Assert.True(WaitFor(() => next == null, 2.5f));
+        Assert.True(Vector3.Distance(raccoons[0].transform.position, new Vector3(-12f, 0f, 0f)) < 1.5f);
+        NoExceptions();
+    }
+
     // ===== J26 the sea's dressing =====
 
     [Fact]

@@ -121,7 +121,7 @@ public class Fan : MonoBehaviour
         Vector3 pos = transform.position;
 
         float distanceOffset = Random.Range(0f, _detectionDistance);
-        Vector3 spawnPos = new Vector3(pos.x + _columnGap, pos.y + _windLifetime, pos.z);
+        Vector3 spawnPos = new Vector3(pos.x + distanceOffset, pos.y, pos.z);
 
         GameObject wind = LeanPool.Spawn(_windsPrefab, spawnPos, Quaternion.identity, this.transform);
         _liveWinds.Add(wind);

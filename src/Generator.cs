@@ -43,6 +43,7 @@ public class Generator : MonoBehaviour
     /// generators drop together.
     /// </summary>
     private static int activeWooshCount;
+    private int _wooshesPlaying;
 
     private bool _spawnEnabled;
     private float _spawnProgress;
@@ -145,13 +146,15 @@ public class Generator : MonoBehaviour
     }
 
     /// <summary>
-    /// Static events would otherwise keep calling into a destroyed generator.
+    /// Static events would otherwise keep calling into a destroyed generator, and its woosh
+    /// coroutines, stopped with it, would never release the shared woosh count.
     /// </summary>
     private void OnDestroy()
     {
         SeaManager.OnSeaToggled -= ApplySeaVisibility;
         SkillTreeManager.OnSkillTreeToggled -= ApplySeaVisibility;
         GameManager.OnHideGeneratorsToggled -= ApplyVisibilityNoArg;
+        activeWooshCount -= _wooshesPlaying;
     }
     /// <summary>
     /// Teleports the generator 25 units up and drops it linearly back to its original spot, with a
@@ -219,10 +222,12 @@ public class Generator : MonoBehaviour
     private System.Collections.IEnumerator PlayWoosh()
     {
         activeWooshCount++;
+        _wooshesPlaying++;
         wooshSound.Play();
         // The counter is released after the clip length, so the cap tracks sounds still audible.
         yield return new WaitForSeconds(wooshSound.clip.length);
         activeWooshCount--;
+        _wooshesPlaying--;
     }
 
     private System.Collections.IEnumerator TrackTargetX(GameObject target, float fixedY)

@@ -104,6 +104,7 @@ public class ItemManager : MonoBehaviour
         // Peaks are sampled before the null pruning below, so counts include entries about to be
         // dropped.
         TrackDiagnosticsPeaks();
+        LogDiagnostics();
 
         float deltaTime = Time.deltaTime;
         float now = Time.time;

@@ -56,6 +56,7 @@ public class Thief : MonoBehaviour
     {
         // Let the item be claimable again before falling back to empty fleeing.
         if (_targetItem != null) _targetItem.grabbable.beingStolen = false;
+        _targetItem = null;
         _state = ThiefState.GiveUp;
     }
 

@@ -51,6 +51,7 @@ public class Worker : MonoBehaviour
     private Coroutine _temporaryStopCoroutine;
     private Coroutine _knockbackCoroutine;
     private Coroutine _hoverScaleCoroutine;
+    private Vector3 _hoverStartScale;
     private Coroutine _tempSpeedBoostCoroutine;
     private float _tempSpeedBoost = 0f;
     private Coroutine _tempMoneyMultCoroutine;
@@ -120,6 +121,11 @@ public class Worker : MonoBehaviour
         _tempMoneyMultCoroutine = null;
         _tempMoneyMult = 1f;
         SetAuraSpriteVisible(false);
+        if (_hoverScaleCoroutine != null)
+        {
+            spriteRenderer.transform.localScale = _hoverStartScale;
+            _hoverScaleCoroutine = null;
+        }
 
         if (_animator != null)
         {
@@ -585,7 +591,7 @@ public class Worker : MonoBehaviour
         float breatheScale = 1.2f;
         float breatheDuration = 0.15f;
         Transform t = spriteRenderer.transform;
-        Vector3 startScale = t.localScale;
+        Vector3 startScale = _hoverStartScale = t.localScale;
         float time = 0f;
 
         while (_isHoveringChase)

@@ -84,7 +84,7 @@ public class Bin : MonoBehaviour
 
     private void OnEnable()
     {
-        if (bar != null)
+        if (bar == null && _progressBar != null)
         {
             bar = _progressBar.rootVisualElement.Q<ProgressBar>("bar");
         }

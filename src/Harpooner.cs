@@ -38,6 +38,10 @@ public class Harpooner : MonoBehaviour
 
     private int _harpoonerId = -1;
     private bool _firing;
+    // The shot in progress, so OnDisable can release it when the shot's coroutine is cut short.
+    private GameObject _shotCar;
+    private GameObject _shotHook;
+    private GameObject _shotRope;
     private float _cooldownTimer;
 
     private readonly List<GameObject> _staleCars = new List<GameObject>();
@@ -110,6 +114,18 @@ public class Harpooner : MonoBehaviour
         _harpooners.Remove(this);
         _harpoonerId = -1;
         RelayoutRow();
+
+        // Deactivation stops FireHook midway, and a disabled harpooner stops it here too, so the
+        // shot ends as it would at its end: the hook and rope go back to the pool and the car is
+        // let go. Update fires anew once the harpooner is enabled again.
+        if (_firing)
+        {
+            StopAllCoroutines();
+            SetHookAvailable(true);
+            DespawnHook(_shotHook);
+            DespawnHook(_shotRope);
+            ReleaseFire(_shotCar);
+        }
     }
 
     private static void RelayoutRow()
@@ -340,6 +356,7 @@ public class Harpooner : MonoBehaviour
     private IEnumerator FireHook(GameObject car)
     {
         _firing = true;
+        _shotCar = car;
 
         // The claim and pre-grab are set before the wait loop so other harpooners skip this car
         // (through PreGrabbed) while this one is still waiting for the right moment.
@@ -400,6 +417,8 @@ public class Harpooner : MonoBehaviour
 
         GameObject hook = SpawnHook(muzzle, dir);
         GameObject rope = SpawnRope(muzzle, hook);
+        _shotHook = hook;
+        _shotRope = rope;
 
         yield return ExtendHook(hook, muzzle, dir, car, rope);
 
@@ -682,6 +701,8 @@ public class Harpooner : MonoBehaviour
     private void ReleaseFire(GameObject car)
     {
         _firing = false;
+        _shotHook = null;
+        _shotRope = null;
 
         if (car != null
             && car.TryGetComponent<RecycleCar>(out RecycleCar recycle)

@@ -285,6 +285,25 @@ public class SeaTests : SceneTest
     }
 
     [Fact]
+    public void AHarpoonerDeactivatedMidShotLetsGoOfTheCarAndFiresAgain()
+    {
+        Spawn("Prefab:Harpooner", 1);
+        _host.Wait(0.1f);
+        Harpooner harpooner = Assert.Single(All<Harpooner>());
+        RecycleCar car = Car(-2f, 40);
+        car.transform.DOMoveX(25f, 6f).SetEase(Ease.Linear);
+        Assert.True(WaitFor(() => All<Transform>().Any(t => t.name == "Hook(Clone)"), 4f));
+        harpooner.gameObject.SetActive(false);
+        _host.Wait(0.1f);
+        Assert.False(car.PreGrabbed);
+        Assert.DoesNotContain(All<Transform>(), t => t.name == "Hook(Clone)" || t.name == "Rope(Clone)");
+        harpooner.gameObject.SetActive(true);
+        RecycleCar second = Car(-2f, 20);
+        second.transform.DOMoveX(25f, 6f).SetEase(Ease.Linear);
+        Assert.True(WaitFor(() => second.Harpooned, 4f));
+    }
+
+    [Fact]
     public void MouseLightningElectrifiesAndPullsBagsLeftOfTheCursor()
     {
         GoToSea();

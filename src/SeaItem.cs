@@ -55,6 +55,8 @@ public class SeaItem : MonoBehaviour
     public double BinGumValue;
     private bool _exploded = false;
     private bool _behaviourFired = false;
+    // The running ValueDecay, so a grab can stop it.
+    private Coroutine _valueDecay;
 
     private const float _hoverDriftSpeed = 6f;
     /// <summary>The hovered-bag count is divided by this factor when splitting the fish hover boost.</summary>
@@ -456,7 +458,7 @@ public class SeaItem : MonoBehaviour
         TryExecuteBehaviour(ItemBehaviorExecution.OnLanded);
         // Each call starts a fresh decay coroutine; the value starts from whatever binTrashValue
         // holds at this moment.
-        StartCoroutine(ValueDecay());
+        _valueDecay = StartCoroutine(ValueDecay());
     }
 
     private IEnumerator ValueDecay()
@@ -724,6 +726,8 @@ public class SeaItem : MonoBehaviour
     public void Grabbed()
     {
         isDrowned = false;
+        // A held bag keeps its value; Drowned starts the decay afresh once it floats again.
+        if (_valueDecay != null) StopCoroutine(_valueDecay);
     }
 
     /// <summary>

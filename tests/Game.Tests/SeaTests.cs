@@ -174,6 +174,21 @@ public class SeaTests : SceneTest
     }
 
     [Fact]
+    public void AGrabbedBagKeepsItsValueAndDecaysOnceFromItWhenDroppedAgain()
+    {
+        SeaItem bag = Bag(0, 40f, 4f, 100);
+        _host.Wait(2f);
+        bag.Grabbed();
+        // Held past the 20 s decay, it neither fades out nor loses value.
+        _host.Wait(21f);
+        Assert.True(bag.gameObject.activeSelf);
+        Assert.InRange(bag.binTrashValue, 89, 91);
+        bag.Drowned();
+        _host.Wait(10f);
+        Assert.InRange(bag.binTrashValue, 43, 47);
+    }
+
+    [Fact]
     public void HoverAndFansPushBags()
     {
         GoToSea();

@@ -14,7 +14,7 @@ public class SeaHideable : MonoBehaviour
     Animator[] _animators;
 
     // Snapshot of each animator's enabled flag taken when we last turned it off,
-    // so we can restore exactly what the inspector had it set to (not force-on).
+    // so we can restore exactly what it had then (not force-on).
     bool[] _animatorEnabledBeforeSea;
     bool _hidden;
     bool _nothingToHide;
@@ -131,6 +131,7 @@ public class SeaHideable : MonoBehaviour
 
     void SetHidden(bool hidden)
     {
+        bool wasHidden = _hidden;
         _hidden = hidden;
 
         for (int i = 0; i < _renderers.Length; i++)
@@ -145,13 +146,17 @@ public class SeaHideable : MonoBehaviour
 
             if (hidden)
             {
+                // Taken only as the hiding starts, since a repeated hide would record its own off.
+                if (!wasHidden) _animatorEnabledBeforeSea[i] = _animators[i].enabled;
                 _animators[i].enabled = false;
                 continue;
             }
+            // Nothing was switched off while shown, so the animator keeps its own state.
+            if (!wasHidden) continue;
 
             bool wasDisabled = !_animators[i].enabled;
-            // The Awake snapshot is restored, so an animator that was off in the inspector stays
-            // off.
+            // The snapshot taken as the hiding started is restored, so an animator that was off
+            // then stays off.
             _animators[i].enabled = _animatorEnabledBeforeSea[i];
             if (wasDisabled && _animators[i].enabled && _animators[i].gameObject.activeInHierarchy)
             {

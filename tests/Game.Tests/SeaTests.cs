@@ -476,6 +476,12 @@ public class SeaTests : SceneTest
 
         _host.Execute("click seabutton");
         Assert.True(sprites.Single(s => s.name == "Sprite").enabled);
+        // An animator that game code switches off after the start stays off once the skill tree closes.
+        Animator gull = dock.GetComponentInChildren<Animator>();
+        gull.enabled = false;
+        _host.Execute("key Tab");
+        _host.Execute("click close");
+        Assert.False(gull.enabled);
         NoExceptions();
     }
 }

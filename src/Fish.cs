@@ -887,10 +887,9 @@ public class Fish : MonoBehaviour
         // Below 0.5 the velocity direction is unreliable, so the heading is not taken from it.
         if (_velocity.magnitude < _rotateMinSpeed)
         {
-            // Too slow to read a useful heading: ease back to upright. Keep the
-            // sprite's own mirrored facing so it doesn't snap while idle.
-            float uprightAngle = _spriteRenderer != null && _spriteRenderer.flipX ? 180f : 0f;
-            Quaternion uprightRot = Quaternion.Euler(0f, 0f, uprightAngle);
+            // Too slow to read a useful heading: ease back to upright. The sprite
+            // keeps its own mirrored facing (flipX), so upright is 0 either way.
+            Quaternion uprightRot = Quaternion.identity;
             // Scaled by _reactivity so the ease back to upright tracks the
             // same speed modes as the steering.
             transform.rotation = Quaternion.Lerp(transform.rotation, uprightRot, _turnSmoothing * _reactivity * Time.deltaTime);

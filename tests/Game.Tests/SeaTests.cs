@@ -258,6 +258,20 @@ public class SeaTests : SceneTest
     }
 
     [Fact]
+    public void AFishThatCameInFromTheRightStaysUprightWhileItSlows()
+    {
+        Spawn("Prefab:Fish", 1);
+        Buy<FishAutoTargeting>();
+        Fish fish = Assert.Single(All<Fish>());
+        Bag(4, 40f, 0f, 10);
+        fish.transform.position = new Vector3(46f, 0f, 0f);
+        _host.Wait(4f);
+        Assert.True(fish.GetComponentInChildren<SpriteRenderer>().flipX);
+        // Mirrored to face left, the sprite is upright when its up axis still points up.
+        Assert.True((fish.transform.rotation * Vector3.up).y > 0.9f);
+    }
+
+    [Fact]
     public void SharkSellsListedBagsAtOnce()
     {
         GoToSea();

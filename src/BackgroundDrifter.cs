@@ -32,6 +32,13 @@ public class BackgroundDrifter : MonoBehaviour
         _spawnLoop = StartCoroutine(SpawnLoop());
     }
 
+    private void OnDisable()
+    {
+        // Deactivating the object ends the spawn loop (disabling only this script does not), so
+        // the handle is dropped and StartSpawning can start the loop again.
+        if (!gameObject.activeInHierarchy) _spawnLoop = null;
+    }
+
     private IEnumerator SpawnLoop()
     {
         while (true)

@@ -6,7 +6,7 @@ public class SeaHideableIgnore : MonoBehaviour {}
 
 /// <summary>
 /// Hides sprites and pauses animators while the player is at sea or the skill tree is open, and
-/// restores each animator's own enabled state afterwards.
+/// restores each sprite's and animator's own enabled state afterwards.
 /// </summary>
 public class SeaHideable : MonoBehaviour
 {
@@ -16,6 +16,8 @@ public class SeaHideable : MonoBehaviour
     // Snapshot of each animator's enabled flag taken when we last turned it off,
     // so we can restore exactly what it had then (not force-on).
     bool[] _animatorEnabledBeforeSea;
+    // The same for each renderer, so one that was off before the hiding stays off after it.
+    bool[] _rendererEnabledBeforeSea;
     bool _hidden;
     bool _nothingToHide;
 
@@ -31,6 +33,7 @@ public class SeaHideable : MonoBehaviour
             return;
         }
         _animatorEnabledBeforeSea = new bool[_animators.Length];
+        _rendererEnabledBeforeSea = new bool[_renderers.Length];
         for (int i = 0; i < _animators.Length; i++)
         {
             if (_animators[i] == null)
@@ -137,7 +140,9 @@ public class SeaHideable : MonoBehaviour
         for (int i = 0; i < _renderers.Length; i++)
         {
             if (_renderers[i] == null) continue;
-            _renderers[i].enabled = !hidden;
+            if (hidden && !wasHidden) _rendererEnabledBeforeSea[i] = _renderers[i].enabled;
+            // While shown nothing was switched off, so the renderer keeps its own state.
+            if (hidden || wasHidden) _renderers[i].enabled = !hidden && _rendererEnabledBeforeSea[i];
         }
 
         for (int i = 0; i < _animators.Length; i++)

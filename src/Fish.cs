@@ -319,7 +319,9 @@ public class Fish : MonoBehaviour
     // target that is no longer valid, or stops chasing on its own.
     private void ReleaseTarget()
     {
-        if (_chasedTarget != null)
+        // The reference itself is checked: a destroyed bag compares equal to null but still
+        // holds an entry in _targetCounts.
+        if ((object)_chasedTarget != null)
         {
             RemoveTargeter(_chasedTarget);
         }

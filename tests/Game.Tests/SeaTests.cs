@@ -174,6 +174,21 @@ public class SeaTests : SceneTest
     }
 
     [Fact]
+    public void AGrabbedBagKeepsItsValueAndDecaysOnceFromItWhenDroppedAgain()
+    {
+        SeaItem bag = Bag(0, 40f, 4f, 100);
+        _host.Wait(2f);
+        bag.Grabbed();
+        // Held past the 20 s decay, it neither fades out nor loses value.
+        _host.Wait(21f);
+        Assert.True(bag.gameObject.activeSelf);
+        Assert.InRange(bag.binTrashValue, 89, 91);
+        bag.Drowned();
+        _host.Wait(10f);
+        Assert.InRange(bag.binTrashValue, 43, 47);
+    }
+
+    [Fact]
     public void HoverAndFansPushBags()
     {
         GoToSea();
@@ -243,6 +258,20 @@ public class SeaTests : SceneTest
     }
 
     [Fact]
+    public void AFishThatCameInFromTheRightStaysUprightWhileItSlows()
+    {
+        Spawn("Prefab:Fish", 1);
+        Buy<FishAutoTargeting>();
+        Fish fish = Assert.Single(All<Fish>());
+        Bag(4, 40f, 0f, 10);
+        fish.transform.position = new Vector3(46f, 0f, 0f);
+        _host.Wait(4f);
+        Assert.True(fish.GetComponentInChildren<SpriteRenderer>().flipX);
+        // Mirrored to face left, the sprite is upright when its up axis still points up.
+        Assert.True((fish.transform.rotation * Vector3.up).y > 0.9f);
+    }
+
+    [Fact]
     public void SharkSellsListedBagsAtOnce()
     {
         GoToSea();
@@ -282,6 +311,25 @@ public class SeaTests : SceneTest
         Assert.True(WaitFor(() => !second.gameObject.activeSelf, 4f));
         Assert.Contains(All<SeaItem>(), b => b.id == 2 && b.binTrashValue == 20);
         NoExceptions();
+    }
+
+    [Fact]
+    public void AHarpoonerDeactivatedMidShotLetsGoOfTheCarAndFiresAgain()
+    {
+        Spawn("Prefab:Harpooner", 1);
+        _host.Wait(0.1f);
+        Harpooner harpooner = Assert.Single(All<Harpooner>());
+        RecycleCar car = Car(-2f, 40);
+        car.transform.DOMoveX(25f, 6f).SetEase(Ease.Linear);
+        Assert.True(WaitFor(() => All<Transform>().Any(t => t.name == "Hook(Clone)"), 4f));
+        harpooner.gameObject.SetActive(false);
+        _host.Wait(0.1f);
+        Assert.False(car.PreGrabbed);
+        Assert.DoesNotContain(All<Transform>(), t => t.name == "Hook(Clone)" || t.name == "Rope(Clone)");
+        harpooner.gameObject.SetActive(true);
+        RecycleCar second = Car(-2f, 20);
+        second.transform.DOMoveX(25f, 6f).SetEase(Ease.Linear);
+        Assert.True(WaitFor(() => second.Harpooned, 4f));
     }
 
     [Fact]
@@ -460,6 +508,12 @@ public class SeaTests : SceneTest
 
         _host.Execute("click seabutton");
         Assert.True(sprites.Single(s => s.name == "Sprite").enabled);
+        // An animator that game code switches off after the start stays off once the skill tree closes.
+        Animator gull = dock.GetComponentInChildren<Animator>();
+        gull.enabled = false;
+        _host.Execute("key Tab");
+        _host.Execute("click close");
+        Assert.False(gull.enabled);
         NoExceptions();
     }
 }

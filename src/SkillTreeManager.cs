@@ -188,9 +188,9 @@ public class SkillTreeManager : MonoBehaviour
 		Debug.Log($"[SkillTreeReplay] Loaded save nodeStates={save.nodeStates.Count}, skillTreeNodes={skillTreeList.nodeDatas.Count}");
 
 		// Saved states overwrite by list index, so save index i must match node id i as assigned
-		// in SetUpIds; a save longer than the node list would index past nodeStates. Null entries
-		// keep the fresh default state.
-		for (var i = 0; i < save.nodeStates.Count; i++)
+		// in SetUpIds; entries past the node list are dropped. Null entries keep the fresh default
+		// state.
+		for (var i = 0; i < save.nodeStates.Count && i < nodeStates.Count; i++)
 		{
 			if (save.nodeStates[i] == null)
 				continue;

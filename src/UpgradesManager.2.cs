@@ -166,8 +166,8 @@ public class UpgradesManager : MonoBehaviour
         // spawn
         foreach (UpgradeData upgradeData in upgradeList.upgradeDatas)
         {
-            // Disabled upgrades still take a state slot with no UI, so the index-based load above
-            // stays aligned with the list order.
+            // Disabled upgrades still take a state slot with no UI, so the load below keeps their
+            // saved state.
             if (upgradeData.Disable)
             {
                 upgradeStates.Add(new UpgradeState()
@@ -181,14 +181,14 @@ public class UpgradesManager : MonoBehaviour
 
         // load
         SaveData loadedData = saveSystem.Load();
-        // Saved states overwrite by list index, not by id. This only lines up while the upgrade
-        // list keeps the same order and count, disabled entries included. A save holding more
-        // entries than upgradeStates would throw here.
+        // Saved states overwrite the state of the same id, so a save from a list since reordered,
+        // shrunk or grown still lines up; a saved id no longer in the list is dropped.
         for (int i = 0; i < loadedData.upgradeStates.Count; i++)
         {
             // Null saved entries keep the fresh default state that spawnUI created.
             if (loadedData.upgradeStates[i] == null) continue;
-            upgradeStates[i] = loadedData.upgradeStates[i];
+            int index = upgradeStates.FindIndex(state => state.id == loadedData.upgradeStates[i].id);
+            if (index >= 0) upgradeStates[index] = loadedData.upgradeStates[i];
         }
 
         // These subscriptions are removed in OnDisable. The locale handler uses a flag because it

@@ -90,6 +90,23 @@ public class SaveLoadTests : SceneTest
         Assert.DoesNotContain(UIHost.Find("upgradename"), l => ((Label)l).text == "Bubble Gum");
     }
 
+    [Fact]
+    public void ASaveFromLongerListsStillLoadsByIdAndNodeIndex()
+    {
+        // The save's lists held a card (id 99, first) and a node (last) that the game has since dropped.
+        var states = Enumerable.Range(-1, 35).Select(id => new UpgradeState { id = id < 0 ? 99 : id }).ToList();
+        states[1] = new UpgradeState { id = 0, currentLevel = 3, unlocked = true };
+        var nodes = Enumerable.Range(0, MainScene.NodeCount + 1).Select(id => new UpgradeState { id = id }).ToList();
+        nodes[MainScene.FirstNode] = new UpgradeState { id = MainScene.FirstNode, currentLevel = 1, unlocked = true };
+        File.WriteAllText(SavePath, JsonUtility.ToJson(new SaveData { upgradeStates = states, nodeStates = nodes }));
+        _host = GameHost.Start(_dir, _log);
+        _host.Wait(0.5f);
+        NoExceptions();
+        Assert.Equal(3, CardLevel(0));
+        Assert.Equal(3, Count<Generator>());
+        Assert.Equal(1, Gm.itemDatas[0].bubbleGumExtraIncome);
+    }
+
     [Theory]
     [InlineData("  \n")]
     [InlineData("{\"money\": 12,")]

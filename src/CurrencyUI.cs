@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.UIElements;
 using UnityEngine.SceneManagement;
@@ -894,7 +893,6 @@ public class CurrencyUI : MonoBehaviour
     void QuitGame()
     {
         Application.Quit();
-        Process.GetCurrentProcess().Kill();
     }
 
     void OpenDiscord()

@@ -59,6 +59,17 @@ public class SettingsTests : SceneTest
     }
 
     [Fact]
+    public void TheQuitButtonQuitsThroughTheEngineSoTheGameSaves()
+    {
+        Start();
+        Gm.AddMoney(1234);
+        _host.Execute("key Escape");
+        _host.Execute("click quit");
+        Assert.True(_host.Quit);
+        Assert.Equal(1234, Saved.money);
+    }
+
+    [Fact]
     public void SlidersSetTheMixersVolumesInDecibelsAndAreSaved()
     {
         Start();

@@ -41,6 +41,20 @@ public class UpgradesTooltip : MonoBehaviour
         root.RegisterCallback<PointerLeaveEvent>(OnPointerExit);
     }
 
+    /// <summary>
+    /// Registers again what OnDisable removed; the first time, SetupUI registers once the root is found.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (root == null)
+        {
+            return;
+        }
+
+        root.RegisterCallback<PointerMoveEvent>(OnPointerMove);
+        root.RegisterCallback<PointerLeaveEvent>(OnPointerExit);
+    }
+
     private void OnDisable()
     {
         if (root == null)

@@ -142,4 +142,14 @@ public class ShopTests : SceneTest
         Assert.Equal("Increase bottles income by $1 (now $2)", Card("Bottle Value").tooltip);
         Assert.Equal(1, Gm.itemDatas[0].income);
     }
+
+    [Fact]
+    public void TheHoverTooltipStillShowsAfterTheShopIsHiddenAndShownAgain()
+    {
+        GameObject shop = Named<UIDocument>("UpgradesUI").gameObject;
+        shop.SetActive(false);
+        shop.SetActive(true);
+        UIHost.Hover(Card("Kid"));
+        Assert.Equal(Card("Kid").tooltip, UIHost.Find("tooltiplabel").Cast<Label>().Single().text);
+    }
 }

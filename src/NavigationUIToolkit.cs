@@ -64,10 +64,11 @@ public class NavigationUIToolkit : MonoBehaviour
         if (mover == null) yield break;
         if (container == null) yield break;
 
-        // A pointer released outside "main" never delivers PointerUp here, so dragging can resume
-        // on the next move without a press.
+        // A pointer released outside "main" never delivers PointerUp here, so leaving "main" ends
+        // the drag too; without it, dragging would resume on the next move without a press.
         main.RegisterCallback<PointerDownEvent>(evt => isMouseDown = true);
         main.RegisterCallback<PointerUpEvent>(evt => isMouseDown = false);
+        main.RegisterCallback<PointerLeaveEvent>(evt => isMouseDown = false);
         main.RegisterCallback<PointerMoveEvent>(evt =>
         {
             if (isMouseDown) MoveUi(evt.deltaPosition);

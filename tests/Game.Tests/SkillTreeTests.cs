@@ -146,6 +146,21 @@ public class SkillTreeTests : SceneTest
     }
 
     [Fact]
+    public void AButtonReleasedOutsideTheTreeEndsTheDrag()
+    {
+        Start(0);
+        _host.Execute("key Tab");
+        VisualElement main = Root.Q("main"), container = Root.Q("container");
+        UIHost.Hover(main);
+        main.SendEvent(new PointerDownEvent());
+        // Out into the game world, where the button is released; then back over the tree with no button held.
+        UIHost.Leave();
+        UIHost.Hover(main);
+        main.SendEvent(new PointerMoveEvent { deltaPosition = new Vector3(100f, 50f, 0f) });
+        Assert.Equal(0f, container.resolvedStyle.translate.x.value);
+    }
+
+    [Fact]
     public void TheTreeButtonBreathesWhileTheFirstNodeIsAffordableAndUnbought()
     {
         Start(150);

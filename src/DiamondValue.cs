@@ -8,7 +8,7 @@ public class DiamondValue : UpgradeLogic
     public override void Execute(UpgradeState data)
     {
         gameManager = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
-        // Base is 1000000. Level 2 with the default multiplier adds 10.
-        gameManager.DiamondValueMultiplier = 1000000 + data.currentLevel * multiplier; // Each level adds X times value
+        // Base is 1. Level 2 with the default multiplier gives 11.
+        gameManager.DiamondValueMultiplier = 1 + data.currentLevel * multiplier; // Each level adds X times value
     }
 }

@@ -101,7 +101,7 @@ public class GameManager : MonoBehaviour
     public float GoldenRarityPercent;
     public float GoldenValueMultiplier = 100f;
     public float DiamondRarityPercent;
-    public float DiamondValueMultiplier = 1000000f;
+    public float DiamondValueMultiplier = 1f;
     public float GeneratorSpeedMultiplier = 1f;
     public float MouseHoverValue = 1f;
     public int mouseMaxHolding = 1;

@@ -171,7 +171,7 @@ public static partial class MainScene
             NodeData golden = N("Golden Touch", "More trash comes out golden", L<GoldenRarity>(l => l.percent = 4f), 5, root);
             golden = N("Shinier Gold", "Golden trash is worth more", L<GoldenValue>(l => l.multiplier = 20f), 5, golden);
             NodeData diamond = N("Diamonds", "A little trash comes out as diamonds", L<DiamondRarity>(), 5, golden);
-            N("Flawless Diamonds", "Diamonds are worth even more", L<DiamondValue>(l => l.multiplier = 100000f), 5, diamond);
+            N("Flawless Diamonds", "Diamonds are worth even more", L<DiamondValue>(), 5, diamond);
 
             // Each item's chain: faster people, duplicates, gum (the root is the bottles'), then free income levels.
             NodeData[] faster = new NodeData[11], expert = new NodeData[11];

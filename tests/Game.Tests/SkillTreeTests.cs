@@ -217,9 +217,9 @@ public class SkillTreeTests : SceneTest
         _host.Wait(1f);
         Assert.DoesNotContain("Node replay failed", _log.ToString());
         Assert.Equal(2f, Gm.GetFireRateDivider(0));
-        Assert.Equal(new object[] { 1.5f, 4f, 120f, 1.5f, 3, true, true, 1.25f, true, true, true, 0.5f, 15 }, new object[]
+        Assert.Equal(new object[] { 1.5f, 4f, 120f, 6f, 1.5f, 3, true, true, 1.25f, true, true, true, 0.5f, 15 }, new object[]
         {
-            Gm.MouseHoverValue, Gm.GoldenRarityPercent, Gm.GoldenValueMultiplier, Gm.fishCurrentBoostMultiplier,
+            Gm.MouseHoverValue, Gm.GoldenRarityPercent, Gm.GoldenValueMultiplier, Gm.DiamondValueMultiplier, Gm.fishCurrentBoostMultiplier,
             Gm.throwingTimeDivider, Gm.canSpawnBubbleGumCar, Gm.EvolvedAngelSynced, Gm.ThiefSpeedDivider,
             Gm.SharkUnlocked, Gm.HookCarEnabled, Gm.WorkerThrowSkill, Gm.workerInfos[2].extraSpeed, Gm.PickupStorage,
         });

@@ -36,6 +36,11 @@ public class BubbleGumUnlockEffect : MonoBehaviour
     /// Set by the first unlock notification so the deferred hide in HideGumOnStart cannot undo it.
     /// </summary>
     private bool _unlockStateApplied;
+    /// <summary>
+    /// The last state notified, and the source of one that came before the elements resolved.
+    /// </summary>
+    private bool _unlocked;
+    private VisualElement _earlySource;
     private GameManager _gameManager;
 
     private void Start()
@@ -47,7 +52,8 @@ public class BubbleGumUnlockEffect : MonoBehaviour
     }
 
     // Keep the gum hidden on first display (while its unlock state is loading),
-    // but never override a state the GameManager notification applied first.
+    // but never override a state the GameManager notification applied first,
+    // and show an unlock that came before the elements resolved.
     private IEnumerator HideGumOnStart()
     {
         while (!TryGetElements()) yield return null;
@@ -55,7 +61,12 @@ public class BubbleGumUnlockEffect : MonoBehaviour
         // The notification may arrive while this coroutine is still waiting for the UI, and its
         // state must win.
         if (_unlockStateApplied) yield break;
-        SetGumVisible(false);
+        // An unlock that came before the elements resolved is shown now, with its fly-in when it
+        // had a source; otherwise the gum is hidden.
+        if (_unlocked && _earlySource != null && gumIcon != null)
+            StartCoroutine(FlyToCounter(_earlySource));
+        else
+            SetGumVisible(_unlocked);
     }
 
     /// <summary>
@@ -63,6 +74,7 @@ public class BubbleGumUnlockEffect : MonoBehaviour
     /// </summary>
     public void OnUnlockStateChanged(bool unlocked)
     {
+        _unlocked = unlocked;
         // The pending source is consumed once, so a later state change
         // without a new source simply shows the gum without the fly-in.
         VisualElement source = null;
@@ -74,8 +86,13 @@ public class BubbleGumUnlockEffect : MonoBehaviour
             _gameManager.PendingGumUnlockSource = null;
         }
 
-        // Without the elements there is nothing to show, so the state is not marked as applied.
-        if (!TryGetElements()) return;
+        // Without the elements there is nothing to show, so the state is not marked as applied; it
+        // is kept, with its source, for HideGumOnStart to apply once the elements resolve.
+        if (!TryGetElements())
+        {
+            _earlySource = source;
+            return;
+        }
 
         _unlockStateApplied = true;
 
@@ -165,6 +182,9 @@ public class BubbleGumUnlockEffect : MonoBehaviour
 
         // Removed before the reveal so the icon and the gum are never drawn together.
         _root.Remove(icon);
+
+        // A lock notified during the flight keeps the gum hidden.
+        if (!_unlocked) yield break;
 
         yield return RevealGum();
     }

@@ -60,6 +60,16 @@ public class DebugCheats : MonoBehaviour
         GameManager.GetGum += OnGumChanged;
     }
 
+    /// <summary>
+    /// After Start, a re-enable adds again the handlers that OnDisable removed.
+    /// </summary>
+    void OnEnable()
+    {
+        if (_gameManager == null) return;
+        GameManager.GetMoney += OnMoneyChanged;
+        GameManager.GetGum += OnGumChanged;
+    }
+
     void OnDisable()
     {
         GameManager.GetMoney -= OnMoneyChanged;

@@ -377,9 +377,9 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 	}
 
 	/// <summary>
-	/// Despite the name this is a pre-order depth-first walk from every root (a node that is no
-	/// one's child); each node is listed once, at its first visit. A node whose only parents form a
-	/// cycle with no root is never reached.
+	/// A depth-first walk from every root (a node that is no one's child); each node is listed once,
+	/// in front of what was listed below it, so every parent comes before all of its children. A
+	/// node whose only parents form a cycle with no root is never reached.
 	/// </summary>
 	private List<NodeData> TopologicalSort(List<NodeData> nodes)
 	{
@@ -390,11 +390,11 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		{
 			if (visited.Contains(node.id)) return;
 			visited.Add(node.id);
-			sorted.Add(node);
 			foreach (var child in node.connections)
 			{
 				Visit(child);
 			}
+			sorted.Insert(0, node);
 		}
 
 		var childIds = BuildChildIdSet();
@@ -692,6 +692,22 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		}
 
 		return false;
+	}
+
+	/// <summary>
+	/// Once setup has subscribed (upgradesManager is then set), a re-enable subscribes again to what
+	/// OnDisable removed; GetGum tells the current balance at once.
+	/// </summary>
+	private void OnEnable()
+	{
+		if (upgradesManager == null) return;
+		GameManager.GetGum += UpdateBubbleGum;
+		NavigationUIToolkit.OnZoomChanged += UpdateTooltipsForZoom;
+		if (!selectedLocaleSubscribed)
+		{
+			LocalizationSettings.SelectedLocaleChanged += OnLocaleChanged;
+			selectedLocaleSubscribed = true;
+		}
 	}
 
 	private void OnDisable()

@@ -570,6 +570,9 @@ public class UpgradesManager : MonoBehaviour
         {
             UpgradeState loadedState = GetUpgradeFromSaveData(kvp.Key);
 
+            // A card shown locked keeps the texts that locked mode blanked.
+            if (kvp.Value.lockPanel.style.display == DisplayStyle.Flex) continue;
+
             // only grab cost when unlocked
             if (loadedState.unlocked == true)
             {
@@ -1015,10 +1018,11 @@ public class UpgradesManager : MonoBehaviour
         GrantFreeFirstLevel(data, upgradeState);
 
         // Follow-ups that the new level does not yet reach are shown as locked rather than left
-        // hidden.
+        // hidden, unless another parent already unlocked them.
         foreach (UnlockData unlockData in data.unlockData)
         {
-            if (unlockData.upgradeData && upgradeState.currentLevel < unlockData.unlockAtLevel)
+            if (unlockData.upgradeData && upgradeState.currentLevel < unlockData.unlockAtLevel
+                && !GetUpgradeFromSaveData(unlockData.upgradeData).unlocked)
             {
                 EnableUpgrade(GetSelectedUpgrade(unlockData.upgradeData.id), 1);
             }

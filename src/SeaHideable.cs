@@ -34,14 +34,6 @@ public class SeaHideable : MonoBehaviour
         }
         _animatorEnabledBeforeSea = new bool[_animators.Length];
         _rendererEnabledBeforeSea = new bool[_renderers.Length];
-        for (int i = 0; i < _animators.Length; i++)
-        {
-            if (_animators[i] == null)
-            {
-                continue;
-            }
-            _animatorEnabledBeforeSea[i] = _animators[i].enabled;
-        }
     }
 
     SpriteRenderer[] CollectHideableRenderers()

@@ -8,7 +8,7 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// The end game (J20), through the host: the last node of the skill tree fades to the final camera, hides the
+/// The end game, through the host: the last node of the skill tree fades to the final camera, hides the
 /// top bar and the shop, swaps the music, shows the captions with the run's stats in turn, then brings the scene
 /// back; a maxed end node replays it for free, and a load does not replay it.
 /// </summary>

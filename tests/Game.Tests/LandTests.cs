@@ -11,7 +11,7 @@ using UnityEngine.UnityConsent;
 using Xunit;
 
 /// <summary>
-/// The land of the main scene as the host builds it (J1-J9, J11, J22-J24, J26): generators, items, the
+/// The land of the main scene as the host builds it: generators, items, the
 /// cursor, bins and cars, item behaviours, rarity and gum, workers, the land pickup area, achievements,
 /// analytics, the Steam check and the dressing.
 /// </summary>

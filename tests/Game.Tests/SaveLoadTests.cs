@@ -7,7 +7,7 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// Save and load (J15) through the host: purchases and the running game are written to the save, and a
+/// Save and load through the host: purchases and the running game are written to the save, and a
 /// restart restores money, gum, levels with their effects, and the counters.
 /// </summary>
 public class SaveLoadTests : SceneTest

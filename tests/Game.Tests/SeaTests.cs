@@ -9,7 +9,7 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// The sea of the main scene as the host builds it (J10, J11, J17-J19, J26): the sea button and the camera,
+/// The sea of the main scene as the host builds it: the sea button and the camera,
 /// thrown bags, seabirds, drift and decay, the bag pickup, fish and the shark, harpooners, fans, the mouse
 /// lightning, sea spots, the bubble-gum angel, thieves and monsters, and the sea's dressing.
 /// </summary>
@@ -86,7 +86,7 @@ public class SeaTests : SceneTest
         return condition();
     }
 
-    // ===== J17 the sea =====
+    // ===== the sea =====
 
     [Fact]
     public void SeaButtonTravelsOnceUnlockedAndAThrownBagSellsAtTheSeaPickup()
@@ -202,7 +202,7 @@ public class SeaTests : SceneTest
         NoExceptions();
     }
 
-    // ===== J11 the sea pickup =====
+    // ===== the sea pickup =====
 
     [Fact]
     public void FullSeaPickupSlidesAwayAndBack()
@@ -230,7 +230,7 @@ public class SeaTests : SceneTest
         Assert.Equal(new[] { -5.5f, 3.5f }, extras);
     }
 
-    // ===== J18 sea creatures =====
+    // ===== sea creatures =====
 
     [Fact]
     public void FishGatherAtTheCursorAutoTargetAndThunder()
@@ -375,7 +375,7 @@ public class SeaTests : SceneTest
         NoExceptions();
     }
 
-    // ===== J19 the bubble-gum angel =====
+    // ===== the bubble-gum angel =====
 
     [Fact]
     public void AngelLaserTurnsItemsToGumAndTheEvolvedAngelTakesSuperTrash()
@@ -423,7 +423,7 @@ public class SeaTests : SceneTest
         Assert.Equal(Visibility.Visible, root.Q("gumsprite").style.visibility.value);
     }
 
-    // ===== J10 monsters and thieves =====
+    // ===== monsters and thieves =====
 
     [Fact]
     public void ThiefTakesALandedItemAndRunsOff()
@@ -480,7 +480,7 @@ public class SeaTests : SceneTest
         NoExceptions();
     }
 
-    // ===== J26 the sea's dressing =====
+    // ===== the sea's dressing =====
 
     [Fact]
     public void DockHidesAtSeaAndDriftersScrollBy()

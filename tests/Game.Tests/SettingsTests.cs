@@ -7,7 +7,7 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// The settings (J16), the demo migration prompt (J21) and the developer overlay (J25), through the host: toggles
+/// The settings, the demo migration prompt and the developer overlay, through the host: toggles
 /// reach GameManager and the save, sliders the mixer, the language and resolution dropdowns, the three-click reset
 /// that reloads the scene, the prompt's continue and reset, and F1's panel with its buttons.
 /// </summary>

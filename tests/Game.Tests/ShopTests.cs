@@ -8,7 +8,7 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// The shop (J12) and its upgrade logics (J14), played through the host's commands: buying one level or
+/// The shop and its upgrade logics, played through the host's commands: buying one level or
 /// as many as the money allows, tabs, free levels, unlock chains, cost growth and tooltips.
 /// </summary>
 public class ShopTests : SceneTest

@@ -8,7 +8,7 @@ using UnityEngine.UIElements;
 using Xunit;
 
 /// <summary>
-/// The skill tree (J13) and its upgrade logics (J14), played through the host: Tab and the buttons open it, nodes
+/// The skill tree and its upgrade logics, played through the host: Tab and the buttons open it, nodes
 /// bought for gum reveal their children and are saved, ctrl buys as many levels as the gum allows, demo locks, pan
 /// and zoom, the breathe hint, node 39's workers tab, the full-tree achievement, and the logics on purchase and load.
 /// </summary>

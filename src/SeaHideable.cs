@@ -1,9 +1,5 @@
 using UnityEngine;
 
-// Add this component to a sprite that SeaHideable should leave visible.
-[RequireComponent(typeof(SpriteRenderer))]
-public class SeaHideableIgnore : MonoBehaviour {}
-
 /// <summary>
 /// Hides sprites and pauses animators while the player is at sea or the skill tree is open, and
 /// restores each sprite's and animator's own enabled state afterwards.

@@ -78,14 +78,14 @@ public class BackgroundDrifter : MonoBehaviour
         }
         // Pooled instances may have been despawned and reused elsewhere, so only despawn those
         // still active and still drifting.
-        foreach (var fish in _spawned)
+        foreach (var drifter in _spawned)
         {
-            if (fish == null) continue;
-            if (!fish.activeInHierarchy) continue;
-            var item = fish.GetComponent<SeaItem>();
+            if (drifter == null) continue;
+            if (!drifter.activeInHierarchy) continue;
+            var item = drifter.GetComponent<SeaItem>();
             if (item == null) continue;
             if (!item.IsBackgroundDrift) continue;
-            LeanPool.Despawn(fish, 0f);
+            LeanPool.Despawn(drifter, 0f);
         }
         _spawned.Clear();
     }

@@ -269,8 +269,8 @@ public class Harpooner : MonoBehaviour
     private GameObject FindFireableCar()
     {
         Vector3 muzzle = transform.position;
-        Vector2 origin = FireDirectionWorld();
-        Vector3 impactPoint = muzzle + (Vector3)(origin * _hookReach);
+        Vector2 dir = FireDirectionWorld();
+        Vector3 impactPoint = muzzle + (Vector3)(dir * _hookReach);
 
         GameObject bestCar = null;
         float bestTimeToImpact = float.MaxValue;

@@ -484,7 +484,7 @@ public class SeaManager : MonoBehaviour
             return;
         }
 
-        var vector = car.transform.position;
+        var carPosition = car.transform.position;
 
         double trashValue = 0;
         double gumValue = 0;
@@ -512,7 +512,7 @@ public class SeaManager : MonoBehaviour
 
         for (int i = 0; i < seaItemCount; i++)
         {
-            ThrowSeaItem(seaItemPrefab, vector, trashValue, gumValue);
+            ThrowSeaItem(seaItemPrefab, carPosition, trashValue, gumValue);
         }
 
         //screenshake

@@ -160,7 +160,7 @@ public class SeaManager : MonoBehaviour
         ApplySeaLockState();
     }
 
-    private void MoveToSea()
+    private void ToggleSea()
     {
         // Clicks made while the camera is still moving are ignored, so one move can't be undone
         // halfway.
@@ -301,10 +301,10 @@ public class SeaManager : MonoBehaviour
         {
             return;
         }
-        // Removes before adding so calling this twice can't register MoveToSea twice on one
+        // Removes before adding so calling this twice can't register ToggleSea twice on one
         // button.
-        seaButton.clicked -= MoveToSea;
-        seaButton.clicked += MoveToSea;
+        seaButton.clicked -= ToggleSea;
+        seaButton.clicked += ToggleSea;
     }
 
     private void UnregisterSeaButton()
@@ -313,7 +313,7 @@ public class SeaManager : MonoBehaviour
         {
             return;
         }
-        seaButton.clicked -= MoveToSea;
+        seaButton.clicked -= ToggleSea;
     }
 
     private void ApplySavedSeaUnlockState()

@@ -305,20 +305,20 @@ public class SeaItem : MonoBehaviour
 
         // Bag must actually be floating in the sea — not grabbed, trashed, or still tossed mid-throw.
         if (!isDrowned) return;
-        float sea = seaManager != null ? seaManager.seaCurrentSpeed : 0.3f;
+        float driftSpeed = seaManager != null ? seaManager.seaCurrentSpeed : 0.3f;
         // While the mouse hovers, add a flat boost plus the fish boost split across the hovered bags.
         if (_mouseHoverPushing)
         {
             // Mouse hover: additive flat boost — fixed at _hoverDriftSpeed, no per-hover scaling.
-            sea += _hoverDriftSpeed;
-            float h = Fish.TotalSpeedBoost;
-            if (gameManager != null) h *= gameManager.fishCurrentBoostMultiplier;
+            driftSpeed += _hoverDriftSpeed;
+            float fishBoost = Fish.TotalSpeedBoost;
+            if (gameManager != null) fishBoost *= gameManager.fishCurrentBoostMultiplier;
             int hoverCount = 1;
             if (mouse != null && mouse.HoveredBagCount > 0) hoverCount = mouse.HoveredBagCount;
-            // Splits the fish boost across hovered bags, scaled by 1.5: one hovered bag gets h ×
-            // 1.5, two get h × 0.75 each, three get h × 0.5. hoverCount is at least 1, so the
-            // divisor is never zero.
-            sea += h / (hoverCount / HoverSplitFactor);
+            // Splits the fish boost across hovered bags, scaled by 1.5: one hovered bag gets
+            // fishBoost × 1.5, two get fishBoost × 0.75 each, three get fishBoost × 0.5. hoverCount
+            // is at least 1, so the divisor is never zero.
+            driftSpeed += fishBoost / (hoverCount / HoverSplitFactor);
         }
         // Pick drift direction by nearest Trash-bag PickupArea center; otherwise
         // default to the sea current's natural +X drift.
@@ -345,14 +345,14 @@ public class SeaItem : MonoBehaviour
             distDir = Vector3.left;
             // This replaces the hover and current sum; the escort and fan boosts below still push
             // along the pickup direction.
-            sea = _counterCurrentSpeed;
+            driftSpeed = _counterCurrentSpeed;
         }
         // Heavier bags drift more slowly.
-        if (FinalWeight > 0) sea /= FinalWeight;
+        if (FinalWeight > 0) driftSpeed /= FinalWeight;
         // Lerp toward the target velocity rather than snapping, so direction/speed flips look smooth.
-        Vector3 target2 = sea * distDir;
-        if (driftBoostThisFrame > 0f) target2 += driftBoostThisFrame * dir;
-        DriftVelocity = Vector3.Lerp(DriftVelocity, target2, _driftSpeedSmoothing * Time.deltaTime);
+        Vector3 targetVelocity = driftSpeed * distDir;
+        if (driftBoostThisFrame > 0f) targetVelocity += driftBoostThisFrame * dir;
+        DriftVelocity = Vector3.Lerp(DriftVelocity, targetVelocity, _driftSpeedSmoothing * Time.deltaTime);
         transform.position += DriftVelocity * Time.deltaTime;
         // Clamping runs after the move, so the bag can't leave the sea area even under strong
         // boosts.

@@ -520,7 +520,7 @@ public class SeaItem : MonoBehaviour
             return;
         }
         // The fade returns the bag to the pool on completion.
-        itemRenderer.DOFade(0f, 2f).OnComplete(() => LeanPool.Despawn(gameObject));
+        itemRenderer.DOFade(0f, _despawnFadeDuration).OnComplete(() => LeanPool.Despawn(gameObject));
     }
 
     private void RandomizeStopAtY()

@@ -53,7 +53,7 @@ public class SeaItem : MonoBehaviour
     public double binTrashValue;
     /// <summary>Player gum added when the bag is sold (before special + BinGumValueMultiplier). Separate from trash/gold.</summary>
     public double BinGumValue;
-    private bool _exploded = false;
+    private bool _consumed = false;
     private bool _behaviourFired = false;
     // The running ValueDecay, so a grab can stop it.
     private Coroutine _valueDecay;
@@ -484,7 +484,7 @@ public class SeaItem : MonoBehaviour
                 SetDecayStage(stage);
             }
             // The coroutine runs for as long as the bag stays enabled; a sale that starts the
-            // pickup arc doesn't stop it, and DespawnDecayed's _exploded guard then blocks the
+            // pickup arc doesn't stop it, and DespawnDecayed's _consumed guard then blocks the
             // double despawn.
             yield return null;
         }
@@ -503,10 +503,10 @@ public class SeaItem : MonoBehaviour
 
     private void DespawnDecayed()
     {
-        // _exploded is shared with SellInstant, so a bag that was already sold is not despawned a
+        // _consumed is shared with SellInstant, so a bag that was already sold is not despawned a
         // second time by the decay path, and the reverse.
-        if (_exploded) return;
-        _exploded = true;
+        if (_consumed) return;
+        _consumed = true;
         if (gameManager != null)
         {
             gameManager.RemoveFromGrid(gameObject);
@@ -538,7 +538,7 @@ public class SeaItem : MonoBehaviour
         if (!Active.Contains(this)) Active.Add(this);
         // OnEnable fires on EVERY pool re-activate, so all per-spawn state is reset here.
         isDrowned = false;
-        _exploded = false;
+        _consumed = false;
         _throwActive = false;
         _snatchedBySeabird = false;
         ClaimedBySeabird = false;
@@ -737,11 +737,11 @@ public class SeaItem : MonoBehaviour
     /// <returns>true if the sale happened (bag wasn't already consumed).</returns>
     public bool SellInstant(Vector3 pickupCenter)
     {
-        if (_exploded) return false;
+        if (_consumed) return false;
         if (gameManager == null) return false;
 
         // Marked consumed before any payout so a repeat call in the same frame returns false.
-        _exploded = true;
+        _consumed = true;
         GameStats.SeaItemsSold++;
         if (!string.IsNullOrEmpty(pickupAchievement))
             AchievementManager.Unlock(pickupAchievement);

@@ -372,10 +372,10 @@ public class Fish : MonoBehaviour
             // The boost is divided by weight, e.g. weight 4 gives 2 / 4 = 0.5. A weight of zero or
             // less leaves the full 2.
             float thunderBoost = _thunderBoost;
-            float current = item.FinalWeight;
-            if (current > 0f)
+            float weight = item.FinalWeight;
+            if (weight > 0f)
             {
-                thunderBoost /= current;
+                thunderBoost /= weight;
             }
             item.ReportDriftBoost(thunderBoost);
 

@@ -311,7 +311,7 @@ public class Fish : MonoBehaviour
         }
 
         _debugSharkLookLogsRemaining--;
-        Debug.Log($"[FishSharkLook] {name}: {message}");
+        Debug.Log($"{SharkLookLogPrefix} {name}: {message}");
     }
 
     // Releases this fish's current sell-target claim, if any. Called when the

@@ -43,7 +43,7 @@ using UnityEngine;
             if (total < 1) total = 1;
             // Offsets the first scan by a fraction of the interval, e.g. id 1 of 4 starts at 0.025
             // s, spreading scans across frames.
-            _scanTimer = ScanInterval * ((float)_id / (float)total);
+            _scanTimer = ScanInterval * ((float)_id / total);
         }
 
         // Reset on pool respawn so items that were already at this position at

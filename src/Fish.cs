@@ -517,9 +517,9 @@ public class Fish : MonoBehaviour
                 // Just released: bolt away from the cursor. The away direction
                 // points from the cursor through the fish's current position;
                 // if the fish sits right on the cursor a random direction is used.
-                Vector3 away = (transform.position - GetCursorPosition());
+                Vector3 away = transform.position - GetCursorPosition();
                 if (away.sqrMagnitude < 0.0001f)
-                    away = (Vector3)Random.insideUnitCircle;
+                    away = Random.insideUnitCircle;
                 away.z = 0f;
                 away.Normalize();
 

@@ -74,17 +74,17 @@ using UnityEngine;
                 if (item == null) continue;
                 if (_hitItems.Contains(item)) continue;
                 if (((Vector2)item.transform.position - angelPos).sqrMagnitude > hitRadiusSqr) continue;
-                if (!item.TryGetComponent(out Item sysItem)) continue;
+                if (!item.TryGetComponent(out Item itemScript)) continue;
                 // Super trash is converted only in evolved mode.
-                if (sysItem.IsSuperTrash() && !evolvedSynced) continue;
+                if (itemScript.IsSuperTrash() && !evolvedSynced) continue;
                 _hitItems.Add(item);
-                sysItem.dragFeedback.PlayFeedbacks();
-                sysItem._dragFeedbackPlayed = true;
-                sysItem.gumValue += _gameManager.BubbleGumAngelValue;
+                itemScript.dragFeedback.PlayFeedbacks();
+                itemScript._dragFeedbackPlayed = true;
+                itemScript.gumValue += _gameManager.BubbleGumAngelValue;
                 if (evolvedSynced)
-                    sysItem.gumValue = Mathf.RoundToInt(
-                        sysItem.gumValue * _gameManager.EvolvedAngelGumMultiplier * 2f);
-                sysItem.ToBubbleGum();
+                    itemScript.gumValue = Mathf.RoundToInt(
+                        itemScript.gumValue * _gameManager.EvolvedAngelGumMultiplier * 2f);
+                itemScript.ToBubbleGum();
                 // No gum sound while at sea; pitch is randomised so repeated hits vary.
                 if (!SeaManager.AtSea)
                 {

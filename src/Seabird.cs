@@ -242,8 +242,7 @@ public class Seabird : MonoBehaviour
         float distance = Vector3.Distance(transform.position, bagPosition);
         if (distance <= _grabDistance)
         {
-            bool didGrab = GrabBag();
-            if (!didGrab)
+            if (!GrabBag())
             {
                 return WanderPoint();
             }

@@ -7,6 +7,6 @@ public class SeaItemData
 {
     public int id;
     public int additiveIncome;
-    public int gumAdditiveIncome;      // flat bonus added to the flat money earned per colored gum
+    public int gumAdditiveIncome;      // percent of the gum value paid when the item sells (0 means unset)
     public float extraSpecialProbability;
 }

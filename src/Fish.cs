@@ -311,7 +311,7 @@ public class Fish : MonoBehaviour
         }
 
         _debugSharkLookLogsRemaining--;
-        Debug.Log($"[FishSharkLook] {name}: {message}");
+        Debug.Log($"{SharkLookLogPrefix} {name}: {message}");
     }
 
     // Releases this fish's current sell-target claim, if any. Called when the
@@ -372,10 +372,10 @@ public class Fish : MonoBehaviour
             // The boost is divided by weight, e.g. weight 4 gives 2 / 4 = 0.5. A weight of zero or
             // less leaves the full 2.
             float thunderBoost = _thunderBoost;
-            float current = item.FinalWeight;
-            if (current > 0f)
+            float weight = item.FinalWeight;
+            if (weight > 0f)
             {
-                thunderBoost /= current;
+                thunderBoost /= weight;
             }
             item.ReportDriftBoost(thunderBoost);
 
@@ -517,9 +517,9 @@ public class Fish : MonoBehaviour
                 // Just released: bolt away from the cursor. The away direction
                 // points from the cursor through the fish's current position;
                 // if the fish sits right on the cursor a random direction is used.
-                Vector3 away = (transform.position - GetCursorPosition());
+                Vector3 away = transform.position - GetCursorPosition();
                 if (away.sqrMagnitude < 0.0001f)
-                    away = (Vector3)Random.insideUnitCircle;
+                    away = Random.insideUnitCircle;
                 away.z = 0f;
                 away.Normalize();
 

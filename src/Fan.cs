@@ -219,7 +219,7 @@ public class Fan : MonoBehaviour
 
             // Each full column moves the next fans one _columnGap to the right of the leftmost X
             // bound.
-            int row = i / usable;
+            int column = i / usable;
             int n = i % usable;
             // Alternates around the centre: n = 0,1,2,3,4 maps to j = 0,+1,-1,+2,-2, so fans fill
             // outward from yCenter.
@@ -227,7 +227,7 @@ public class Fan : MonoBehaviour
             if (n % 2 == 0) j = -j;
 
             float y = yCenter + j * _columnSpacing;
-            float x = xOrigin + row * _columnGap;
+            float x = xOrigin + column * _columnGap;
 
             Vector3 pos = fan.transform.position;
             pos.x = x;
@@ -310,11 +310,11 @@ public class Fan : MonoBehaviour
         float p = 1f + (weight - 1f) * _weightMultiplier;
         if (p < 0.01f) p = 0.01f;
 
-        float denom = _boostSpeed;
-        if (gameManager != null) denom += gameManager.fanExtraBoostSpeed;
+        float speed = _boostSpeed;
+        if (gameManager != null) speed += gameManager.fanExtraBoostSpeed;
 
         // Example: speed 3 plus extra 1 over p = 2 yields 2.
-        return denom / p;
+        return speed / p;
     }
 
     void OnDrawGizmos()

@@ -286,9 +286,9 @@ public class Generator : MonoBehaviour
     private void SpawnItem()
     {
         int spawnCount = 1;
-        int itemData = gameManager != null ? gameManager.GetItemData(itemId) : -1;
+        int itemDataIndex = gameManager != null ? gameManager.GetItemData(itemId) : -1;
         // duplicatePercent is out of 100; 25 gives a one in four chance of two items.
-        if (itemData != -1 && gameManager.itemDatas[itemData].duplicatePercent > 0 && Random.Range(0, 100) < gameManager.itemDatas[itemData].duplicatePercent)
+        if (itemDataIndex != -1 && gameManager.itemDatas[itemDataIndex].duplicatePercent > 0 && Random.Range(0, 100) < gameManager.itemDatas[itemDataIndex].duplicatePercent)
         {
             spawnCount = 2;
         }

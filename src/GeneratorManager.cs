@@ -177,8 +177,8 @@ public class GeneratorManager : MonoBehaviour
         
 
         // The int overload excludes the maximum, so offsets are whole numbers 0 to 24.
-        float y = UnityEngine.Random.Range(0, 25);
-        Vector3 spawnPosition = transform.position + new Vector3(y, posY, 0);
+        float offsetX = Random.Range(0, 25);
+        Vector3 spawnPosition = transform.position + new Vector3(offsetX, posY, 0);
 
         // Captured at request time, so spawns requested in the first second never bounce, even if
         // they run later.

@@ -489,7 +489,7 @@ public class Item : MonoBehaviour
         if (!_binFlightVisual)
         {
             // Without the visual flight, the item arrives after the same total duration.
-            if (_binFlightTotalElapsed >= 0.4f + 0.5f)
+            if (_binFlightTotalElapsed >= _binFlightUpDuration + _binFlightDownDuration)
             {
                 transform.position = _binFlightTarget;
                 ArriveBinFlight();

@@ -575,14 +575,14 @@ public class Item : MonoBehaviour
         if (!_isHovering) { return; }
         // The combined hover value speeds up the charge but never slows it below real time. For
         // example, two hoverers summing to 3 clear a 5s charge in about 1.7s.
-        float _dragSpeed = grabbable.SumHoverValues();
+        float hoverSpeed = grabbable.SumHoverValues();
 
-        if (_dragSpeed < 1)
+        if (hoverSpeed < 1)
         {
-            _dragSpeed = 1;
+            hoverSpeed = 1;
         }
 
-        _hoverTimer += deltaTime * _dragSpeed;
+        _hoverTimer += deltaTime * hoverSpeed;
         float effectiveDuration = EffectiveHoverDuration();
         HoverDurationText(effectiveDuration);
         TickHoverAnim(deltaTime, time);

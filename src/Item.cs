@@ -285,8 +285,7 @@ public class Item : MonoBehaviour
     {
         while (true)
         {
-            float randomTime = UnityEngine.Random.Range(0.3f, 0.6f);
-            yield return new WaitForSeconds(randomTime);
+            yield return new WaitForSeconds(UnityEngine.Random.Range(0.3f, 0.6f));
 
             // Don't spawn a glitter while the world is hidden behind the sea or skill tree views.
             if (SeaManager.AtSea) { continue; }
@@ -347,8 +346,7 @@ public class Item : MonoBehaviour
 
         // The returned time assumes the arc stops at stopAtY. A later DelayStopAt call lets the
         // arc run past that point, so this value would no longer match.
-        float landingTime = GetLandingTime();
-        return landingTime;
+        return GetLandingTime();
     }
 
     /// <summary>

@@ -72,7 +72,7 @@ public class Item : MonoBehaviour
     [SerializeField] private GameObject goldenGlitter;
     [SerializeField] private Sprite gumSprite;
     [SerializeField] private Sprite gumGoldenSprite;
-    [SerializeField] private Material diamondMaterial; // Outline Fitting Point: diamond model applies this material.
+    [SerializeField] private Material diamondMaterial; // The diamond model applies this material.
     private Sprite _originalSprite;
     private Material _originalMaterial;
 
@@ -240,7 +240,7 @@ public class Item : MonoBehaviour
         Debug.Log("ToDiamond fired on item id=" + id + " diamondMaterial=" + diamondMaterial);
         if (diamondMaterial != null)
         {
-            _spriteRenderer.material = diamondMaterial; // Outline Fitting Point: diamond model applies this material.
+            _spriteRenderer.material = diamondMaterial; // The diamond model applies this material.
         }
 
         if (_animator)

@@ -13,6 +13,6 @@ public class GoForward : MonoBehaviour
 
     void Update()
     {
-        transform.position += new Vector3((speed), 0, 0);
+        transform.position += new Vector3(speed, 0, 0);
     }
 }

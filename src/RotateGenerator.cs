@@ -23,8 +23,8 @@ public class RotateGenerator : MonoBehaviour
         {
             Generator generator = collision.transform.root.GetComponent<Generator>();
 
-            SpriteRenderer spriteRenderer2 = collision.transform.root.GetComponentInChildren<SpriteRenderer>();
-            spriteRenderer2.flipX = !spriteRenderer2.flipX;
+            SpriteRenderer spriteRenderer = collision.transform.root.GetComponentInChildren<SpriteRenderer>();
+            spriteRenderer.flipX = !spriteRenderer.flipX;
             // This is an exact vector match against transform.right. Any other direction,
             // including one left over after the generator rotates, is reset to +right.
             if (generator.moveDirection == generator.transform.right)

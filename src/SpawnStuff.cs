@@ -31,9 +31,9 @@ public class SpawnStuff : MonoBehaviour
         while (true)
         {
             // The vertical offset is uniform in [-rangeY, rangeY), centred on this spawner.
-            float yy = UnityEngine.Random.Range(-rangeY, rangeY);
+            float offsetY = UnityEngine.Random.Range(-rangeY, rangeY);
 
-            LeanPool.Spawn(obj, transform.position + new Vector3(0f, yy, 0), quaternion.identity);
+            LeanPool.Spawn(obj, transform.position + new Vector3(0f, offsetY, 0), quaternion.identity);
 
             yield return new WaitForSeconds(UnityEngine.Random.Range(rangeInterval / 2, rangeInterval));
         }

@@ -62,7 +62,7 @@ public class ItemBehaviorManager : MonoBehaviour
 
 	// Scratch list reused when sending a single item to a bin — avoids
 	// allocating a new List<GameObject> for every item.
-	private readonly List<GameObject> _bigExplosionPickupBuffer = new(1);
+	private readonly List<GameObject> _pickupBuffer = new(1);
 
 	// Scratch buffer for the items hit by a big explosion hop.
 	private readonly List<Item> _bigHopBuffer = new();
@@ -538,9 +538,9 @@ public class ItemBehaviorManager : MonoBehaviour
 
 		// The shared list is cleared and refilled on each call, so it holds only this item when
 		// passed to AddTrash.
-		_bigExplosionPickupBuffer.Clear();
-		_bigExplosionPickupBuffer.Add(item.gameObject);
-		targetBin.AddTrash(_bigExplosionPickupBuffer, true, 0f);
+		_pickupBuffer.Clear();
+		_pickupBuffer.Add(item.gameObject);
+		targetBin.AddTrash(_pickupBuffer, true, 0f);
 	}
 
 	public void RegisterBigExplosionGizmo(Vector3 origin, float radius)

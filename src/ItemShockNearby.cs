@@ -27,8 +27,6 @@ public class ItemShockNearby : ItemBehavior
         if (ItemBehaviorManager.Instance == null)
             return;
 
-        var ibm = ItemBehaviorManager.Instance;
-
         // Primo step della chain = start + crea effetto prima volta
         var first = new ItemBehaviorManager.ShockEffect
         {
@@ -42,6 +40,6 @@ public class ItemShockNearby : ItemBehavior
         };
 
         // The source item starts in the visited set, and MaxShockedItems becomes the hop budget.
-        ibm.AddShock(first);
+        ItemBehaviorManager.Instance.AddShock(first);
     }
 }

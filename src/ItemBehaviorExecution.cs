@@ -1,5 +1,5 @@
 /// <summary>
-/// Định nghĩa thời điểm mà behavior của item được kích hoạt
+/// Defines when an item's behavior is triggered
 /// </summary>
 public enum ItemBehaviorExecution
 {
@@ -7,7 +7,7 @@ public enum ItemBehaviorExecution
     /// Order is significant for serialized item data; add new triggers at the end.
     /// </summary>
     OnSpawn,        //Spawn item
-    OnPickedUp,     //Worker nhặt item
-    OnLanded,       //Item chạm đất sau khi bị đẩy
-    OnBin,          //Item dính vào rác,
+    OnPickedUp,     //Worker picks up the item
+    OnLanded,       //Item hits the ground after being pushed
+    OnBin,          //Item goes into the bin
 }

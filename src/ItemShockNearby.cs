@@ -27,7 +27,7 @@ public class ItemShockNearby : ItemBehavior
         if (ItemBehaviorManager.Instance == null)
             return;
 
-        // Primo step della chain = start + crea effetto prima volta
+        // First step of the chain: starts it and creates the effect the first time
         var first = new ItemBehaviorManager.ShockEffect
         {
             currentPosition  = obj.transform.position,

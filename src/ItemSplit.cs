@@ -34,18 +34,18 @@ public class ItemSplit : ItemBehavior
         if (item == null)
             return;
 
-        // Probabilita' di split
+        // Split chance
         if (Random.Range(0, 100) >= splitChance + extraSplitChance)
             return;
 
         if (ItemBehaviorManager.Instance == null)
             return;
 
-        // Suono di split
+        // Split sound
         if (playSound)
             ItemBehaviorManager.Instance.PlaySplitSound();
 
-        // Calcolo value scalati
+        // Scaled values
         int scaledMoney = Mathf.RoundToInt(item.moneyValue * (splitPercentage / 100f));
         // Each copy gets splitPercentage of the parent's values. For example, 50% of 5 is 2.5,
         // which Mathf.RoundToInt rounds to even, giving 2.

@@ -12,12 +12,12 @@ public class ItemData
     /// <summary>
     /// This is a percent value, so 0..100 covers never through always.
     /// </summary>
-    public int duplicatePercent;                         // % chance to duplicate a drowned item
+    public int duplicatePercent;                         // % chance a generator throws two of this item instead of one
     public int bubbleGumExtraIncome;                     // flat extra income while this item is a Bubble Gum
     public List<int> multipliers = new List<int>();       // chance-absorption multipliers
     /// <summary>
     /// The default is 100.
     /// </summary>
     public int superPollutionGumBonus = 100;
-    public float hoverDurationMultiplier = 1f;              // multiplier on SpawnerBuyItem.hoverDuration
+    public float hoverDurationMultiplier = 1f;              // multiplier on Item.hoverDurationSuperTrash
 }

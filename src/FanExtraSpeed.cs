@@ -7,8 +7,7 @@ public class FanExtraSpeed : UpgradeLogic
 
     public override void Execute(UpgradeState data)
     {
-        GameObject go = GameObject.FindGameObjectWithTag("GameManager");
         // Extra speed starts at 0 at level 0. Level 2 with the default gives 1.
-        go.GetComponent<GameManager>().fanExtraBoostSpeed = data.currentLevel * speedPerLevel;
+        GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>().fanExtraBoostSpeed = data.currentLevel * speedPerLevel;
     }
 }

@@ -1236,11 +1236,11 @@ public class Item : MonoBehaviour
         float throwUpStrenght = UnityEngine.Random.Range(2.5f, 5f);
         // Range(-2, -3) returns a value between -3 and -2, so the throw always goes left.
         float throwSideStrenght = UnityEngine.Random.Range(-2f, -3f);
-        float deSpawnTime = UnityEngine.Random.Range(0.25f, 0.75f);
+        float flightTime = UnityEngine.Random.Range(0.25f, 0.75f);
 
         this.LaunchNoPhysics(new Vector2(throwSideStrenght, throwUpStrenght));
 
-        yield return new WaitForSeconds(deSpawnTime);
+        yield return new WaitForSeconds(flightTime);
         // This only stops the simulation. The item is not marked as stopped and is not taken out
         // of MouseInFlightItems or the arc registry.
         this._simActive = false;

@@ -72,7 +72,7 @@ public class Item : MonoBehaviour
     [SerializeField] private GameObject goldenGlitter;
     [SerializeField] private Sprite gumSprite;
     [SerializeField] private Sprite gumGoldenSprite;
-    [SerializeField] private Material diamondMaterial; // Outline Fitting Point: diamond model applies this material.
+    [SerializeField] private Material diamondMaterial; // The diamond model applies this material.
     private Sprite _originalSprite;
     private Material _originalMaterial;
 
@@ -240,7 +240,7 @@ public class Item : MonoBehaviour
         Debug.Log("ToDiamond fired on item id=" + id + " diamondMaterial=" + diamondMaterial);
         if (diamondMaterial != null)
         {
-            _spriteRenderer.material = diamondMaterial; // Outline Fitting Point: diamond model applies this material.
+            _spriteRenderer.material = diamondMaterial; // The diamond model applies this material.
         }
 
         if (_animator)
@@ -285,8 +285,7 @@ public class Item : MonoBehaviour
     {
         while (true)
         {
-            float randomTime = UnityEngine.Random.Range(0.3f, 0.6f);
-            yield return new WaitForSeconds(randomTime);
+            yield return new WaitForSeconds(UnityEngine.Random.Range(0.3f, 0.6f));
 
             // Don't spawn a glitter while the world is hidden behind the sea or skill tree views.
             if (SeaManager.AtSea) { continue; }
@@ -347,8 +346,7 @@ public class Item : MonoBehaviour
 
         // The returned time assumes the arc stops at stopAtY. A later DelayStopAt call lets the
         // arc run past that point, so this value would no longer match.
-        float landingTime = GetLandingTime();
-        return landingTime;
+        return GetLandingTime();
     }
 
     /// <summary>
@@ -489,7 +487,7 @@ public class Item : MonoBehaviour
         if (!_binFlightVisual)
         {
             // Without the visual flight, the item arrives after the same total duration.
-            if (_binFlightTotalElapsed >= 0.4f + 0.5f)
+            if (_binFlightTotalElapsed >= _binFlightUpDuration + _binFlightDownDuration)
             {
                 transform.position = _binFlightTarget;
                 ArriveBinFlight();
@@ -575,14 +573,14 @@ public class Item : MonoBehaviour
         if (!_isHovering) { return; }
         // The combined hover value speeds up the charge but never slows it below real time. For
         // example, two hoverers summing to 3 clear a 5s charge in about 1.7s.
-        float _dragSpeed = grabbable.SumHoverValues();
+        float hoverSpeed = grabbable.SumHoverValues();
 
-        if (_dragSpeed < 1)
+        if (hoverSpeed < 1)
         {
-            _dragSpeed = 1;
+            hoverSpeed = 1;
         }
 
-        _hoverTimer += deltaTime * _dragSpeed;
+        _hoverTimer += deltaTime * hoverSpeed;
         float effectiveDuration = EffectiveHoverDuration();
         HoverDurationText(effectiveDuration);
         TickHoverAnim(deltaTime, time);
@@ -1238,11 +1236,11 @@ public class Item : MonoBehaviour
         float throwUpStrenght = UnityEngine.Random.Range(2.5f, 5f);
         // Range(-2, -3) returns a value between -3 and -2, so the throw always goes left.
         float throwSideStrenght = UnityEngine.Random.Range(-2f, -3f);
-        float deSpawnTime = UnityEngine.Random.Range(0.25f, 0.75f);
+        float flightTime = UnityEngine.Random.Range(0.25f, 0.75f);
 
         this.LaunchNoPhysics(new Vector2(throwSideStrenght, throwUpStrenght));
 
-        yield return new WaitForSeconds(deSpawnTime);
+        yield return new WaitForSeconds(flightTime);
         // This only stops the simulation. The item is not marked as stopped and is not taken out
         // of MouseInFlightItems or the arc registry.
         this._simActive = false;

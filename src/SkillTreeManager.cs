@@ -534,14 +534,14 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 
 			var costLabel = tooltip.Q<Label>("cost");
 			var maxLabel = nodeUI.Q<Label>("max");
-            var maincIcon = nodeUI.Q<VisualElement>("node");
+            var mainIcon = nodeUI.Q<VisualElement>("node");
 
             // Update main icon sprite only when state has changed
             var iconState = GetNodeState(nodeData);
             var iconSprite = GetNodeIconSprite(iconState, false);
             if (iconSprite != null && iconSprite != nodeInfo.lastMainIcon)
             {
-                maincIcon.style.backgroundImage = new StyleBackground(iconSprite);
+                mainIcon.style.backgroundImage = new StyleBackground(iconSprite);
                 nodeInfo.lastMainIcon = iconSprite;
             }
 
@@ -892,7 +892,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
         var nodeIcon = nodeUI.Q<VisualElement>("nodeicon");
         var mainIcon = nodeUI.Q<VisualElement>("node");
         var typeIcon = nodeUI.Q<VisualElement>("type");
-        nodeIcon.style.backgroundImage = new StyleBackground(nodeData.upgradeData.maincIcon);
+        nodeIcon.style.backgroundImage = new StyleBackground(nodeData.upgradeData.mainIcon);
         // Set type icon based on node state
         var typeIconSprite = nodeState.currentLevel >= 1
             ? GetIconTypeSprite(IconType.Increase)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Serialization;
 
 [System.Serializable]
 public class UnlockData
@@ -59,7 +60,7 @@ public class UpgradeData : ScriptableObject {
   }
 
   public UpgradeLogic upgradeLogic;
-  public Sprite maincIcon;
+  [FormerlySerializedAs("maincIcon")] public Sprite mainIcon;
   public bool showAtStart;
   public List<UnlockData> unlockData;
 

@@ -697,7 +697,7 @@ public class UpgradesManager : MonoBehaviour
         nameLabel.text = GetUpgradeName(data);
 
         VisualElement icon = template.Q<VisualElement>("upgradeicon");
-        icon.style.backgroundImage = new StyleBackground(data.maincIcon);
+        icon.style.backgroundImage = new StyleBackground(data.mainIcon);
 
         Label currentLevel = template.Q<Label>("upgradelevel");
         currentLevel.text = 0 + "";
@@ -971,7 +971,7 @@ public class UpgradesManager : MonoBehaviour
 
         uiData.name.text = GetUpgradeName(to);
         // update the inner mainicon element
-        uiData.mainicon.style.backgroundImage = new StyleBackground(to.maincIcon);
+        uiData.mainicon.style.backgroundImage = new StyleBackground(to.mainIcon);
         uiData.cost.text = "$" + NumberUtils.Format(CalculateCost(to));
         // Unlike the refresh pass, this label leaves extra levels out. The next
         // LoadAllSlotsVISUALS call rewrites it.

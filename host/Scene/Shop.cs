@@ -142,7 +142,7 @@ public static partial class MainScene
             data.type = type;
             data.channel = type == UpgradeType.Pollution ? 0 : type == UpgradeType.Upgrade ? 1 : 2;
             data.upgradeLogic = logic;
-            data.maincIcon = Art(name);
+            data.mainIcon = Art(name);
             data.unlockData = new List<UnlockData>();
             data.baseCost = baseCost;
             data.maxLevel = maxLevel;

@@ -103,7 +103,7 @@ public static partial class MainScene
             data.id = node.id = id;
             data.type = UpgradeType.SkillTree;
             data.upgradeLogic = logic;
-            data.maincIcon = Art("Skill" + name.Replace(" ", ""));
+            data.mainIcon = Art("Skill" + name.Replace(" ", ""));
             data.unlockData = new List<UnlockData>();
             data.maxLevel = maxLevel;
             data.multiplier = 1.6f;

@@ -1075,14 +1075,14 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 			float s = edge.scale;
 
 			// Shadow (drawn first, offset behind)
-			var psAnimated = parentPos + connectorShadowOffset;
-			var toAnimated = targetPos + connectorShadowOffset;
-			float sw = (totalWidth + connectorShadowWidth * 2) * s;
-			painter.lineWidth = sw;
+			var shadowFrom = parentPos + connectorShadowOffset;
+			var shadowTo = targetPos + connectorShadowOffset;
+			float shadowWidth = (totalWidth + connectorShadowWidth * 2) * s;
+			painter.lineWidth = shadowWidth;
 			painter.strokeColor = connectorShadowColor;
 			painter.BeginPath();
-			painter.MoveTo(psAnimated);
-			painter.LineTo(toAnimated);
+			painter.MoveTo(shadowFrom);
+			painter.LineTo(shadowTo);
 			painter.Stroke();
 
 			// Black outline

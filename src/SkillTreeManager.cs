@@ -744,8 +744,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		{
 			var node = kvp.Key;
 			var nodeData = kvp.Value;
-			var tooltip = (TemplateContainer)null;
-			if (!nodeTooltips.TryGetValue(node, out tooltip))
+			if (!nodeTooltips.TryGetValue(node, out var tooltip))
 				continue;
 
 			if (tooltip == null || nodeData == null)

@@ -1516,8 +1516,8 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		var title = tooltip.Q<Label>("title");
 		// Keys are built from the node's index id, e.g. node 3 uses "Node_3_Name" and
 		// "Node_3_Desc".
-		var titleKey = ("Node_" + nodeData.id.ToString() + "_Name");
-		var descKey = ("Node_" + nodeData.id.ToString() + "_Desc");
+		var titleKey = "Node_" + nodeData.id.ToString() + "_Name";
+		var descKey = "Node_" + nodeData.id.ToString() + "_Desc";
 
 		title.text = GetLocalizedOrFallback(titleKey, nodeData.upgradeData.displayName, nodeData.upgradeData.DisableLocalization);
 		tooltip.Q<Label>("desc").text = GetLocalizedOrFallback(descKey, nodeData.upgradeData.desc, nodeData.upgradeData.DisableLocalization);

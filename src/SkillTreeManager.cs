@@ -1735,13 +1735,13 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 			return true;
 		}
 
-		double buyableAmount = CalculateCost(nodeData, nodeState);
+		double cost = CalculateCost(nodeData, nodeState);
 		// Gum is the cached value from GameManager.GetGum, so a purchase is checked against the
 		// last reported balance.
-		if (bubbleGum < buyableAmount)
+		if (bubbleGum < cost)
 			return false;
 
-		gameManager.AddGum(-buyableAmount);
+		gameManager.AddGum(-cost);
 		nodeState.currentLevel = Mathf.Min(nodeState.currentLevel + 1, maxLevel);
 		nodeData.upgradeData.ExecuteAllLogic(nodeState, false);
 		return true;

@@ -177,8 +177,8 @@ public class SkillTreeManager : MonoBehaviour
 		GameManager.GetGum += UpdateBubbleGum;
 		NavigationUIToolkit.OnZoomChanged += UpdateTooltipsForZoom;
 
-		skillTreeButton.clicked += ShowSkillTree;
-		close.clicked += ShowSkillTree;
+		skillTreeButton.clicked += ToggleSkillTree;
+		close.clicked += ToggleSkillTree;
 
 		// Must run before the save is applied and before any lookup by id, because it creates one
 		// state per node and sets each node id to its list index.
@@ -842,7 +842,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		SetSkillTreeOpen(false);
 	}
 
-	private void ShowSkillTree()
+	private void ToggleSkillTree()
 	{
 		print("lskfksef");
 		// The same button and Tab both toggle; the current display style decides whether to open
@@ -878,7 +878,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 
 		if (Input.GetKeyDown(KeyCode.Tab) && !isAltHeld)
 		{
-			ShowSkillTree();
+			ToggleSkillTree();
 		}
     }
 

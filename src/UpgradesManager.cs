@@ -647,18 +647,18 @@ public class UpgradesManager : MonoBehaviour
                     {
                         if (unlockData.upgradeData == null) continue;
 
-                        UpgradeState loadedUlockState = GetUpgradeFromSaveData(unlockData.upgradeData);
+                        UpgradeState loadedUnlockState = GetUpgradeFromSaveData(unlockData.upgradeData);
                         // Targets that are already unlocked are left as they were shown. Otherwise
                         // they are shown or locked by the parent's saved level. A follow-up listed
                         // after the current item in the loop is also re-enabled by its own pass.
-                        if (loadedUlockState.unlocked) continue;
+                        if (loadedUnlockState.unlocked) continue;
 
                         if (loadedState.currentLevel >= unlockData.unlockAtLevel)
                         {
                             EnableUpgrade(GetSelectedUpgrade(unlockData.upgradeData.id), 0);
                             // Marking the target unlocked here changes saved state during load,
                             // and it lets the target's own later pass run its unlock branch.
-                            loadedUlockState.unlocked = true;
+                            loadedUnlockState.unlocked = true;
                         }
                         else
                         {

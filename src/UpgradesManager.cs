@@ -599,8 +599,7 @@ public class UpgradesManager : MonoBehaviour
                 else
                 {
                     //max
-                    LocalizedString maxLS = new LocalizedString("Sound_Setting", "max_upgrades");
-                    kvp.Value.cost.text = maxLS.GetLocalizedString();
+                    kvp.Value.cost.text = new LocalizedString("Sound_Setting", "max_upgrades").GetLocalizedString();
                     kvp.Value.cost.style.color = Color.gray;
                 }
 
@@ -610,8 +609,7 @@ public class UpgradesManager : MonoBehaviour
             // Free levels show a label instead of a price, while the level is under freeUpgrades.
             if (loadedState.currentLevel < kvp.Key.freeUpgrades)
             {
-                LocalizedString freeLS = new LocalizedString("Sound_Setting", "free_upgrades");
-                kvp.Value.cost.text = freeLS.GetLocalizedString();
+                kvp.Value.cost.text = new LocalizedString("Sound_Setting", "free_upgrades").GetLocalizedString();
                 kvp.Value.cost.style.color = Color.green;
                 continue;
             }

@@ -125,8 +125,8 @@ public class UpgradesAlgorithm : MonoBehaviour
     void SetTooltipPollution(UpgradeData data)
     {
         UpgradeState state = upgradesManager.GetUpgradeFromSaveData(data);
-        var moreP = data.upgradeLogic as MorePeople;
-        Item item = moreP.people.GetComponent<Generator>().GetItemComponent();
+        var morePeople = data.upgradeLogic as MorePeople;
+        Item item = morePeople.people.GetComponent<Generator>().GetItemComponent();
 
         int itemIndex = gameManager.GetItemData(item.id);
         // Returning here keeps any earlier token and desc for this id unchanged.
@@ -154,8 +154,8 @@ public class UpgradesAlgorithm : MonoBehaviour
 
     void SetTooltipUpgrades(UpgradeData data)
     {
-        var inc = data.upgradeLogic as ItemIncome;
-        if (inc == null)
+        var incomeLogic = data.upgradeLogic as ItemIncome;
+        if (incomeLogic == null)
         {
             return;
         }
@@ -169,16 +169,16 @@ public class UpgradesAlgorithm : MonoBehaviour
         int valueBase = 0;
         // The index check keeps an item id beyond the list from throwing, and leaves the base
         // price at 0.
-        if (itemList != null && inc.itemId < itemList.items.Count)
+        if (itemList != null && incomeLogic.itemId < itemList.items.Count)
         {
-            Item it = itemList.items[inc.itemId].GetComponent<Item>();
+            Item it = itemList.items[incomeLogic.itemId].GetComponent<Item>();
             if (it != null)
             {
                 valueBase = it.moneyValue;
             }
         }
 
-        int itemIndex = gameManager.GetItemData(inc.itemId);
+        int itemIndex = gameManager.GetItemData(incomeLogic.itemId);
         int income = 0;
         if (itemIndex != -1)
         {
@@ -187,10 +187,10 @@ public class UpgradesAlgorithm : MonoBehaviour
 
         // The increment is what one more purchase adds, e.g. income 3 and multiplier 2 give 5, and
         // the tooltip shows the income gap between 5 and 3.
-        int incomeIncremented = income + inc.multiplier;
+        int incomeIncremented = income + incomeLogic.multiplier;
 
-        double valueActual = gameManager.CalculateItemIncome(inc.itemId, valueBase, income);
-        double valueIncrement = gameManager.CalculateItemIncome(inc.itemId, valueBase, incomeIncremented) - valueActual;
+        double valueActual = gameManager.CalculateItemIncome(incomeLogic.itemId, valueBase, income);
+        double valueIncrement = gameManager.CalculateItemIncome(incomeLogic.itemId, valueBase, incomeIncremented) - valueActual;
 
         tooltipTokens[data.id] = new TooltipTokens { level = 0, value = valueActual, increment = valueIncrement };
         data.desc = "Increase " + data.keywords[0] + " income by ${increment} (${value})";

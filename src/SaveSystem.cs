@@ -10,7 +10,7 @@ public class SaveSystem : MonoBehaviour
 {
     string path;
 
-    SaveData defaultSaveData = new SaveData();
+    SaveData lastSaveData = new SaveData();
 
     SaveData _cachedData;
     bool _hasLoaded;
@@ -86,11 +86,11 @@ public class SaveSystem : MonoBehaviour
         // can't be saved here while an earlier balance is stored.
         if (saveData.money == 0.0)
         {
-            saveData.money = defaultSaveData.money;
+            saveData.money = lastSaveData.money;
         }
         if (saveData.bubblegum == 0.0)
         {
-            saveData.bubblegum = defaultSaveData.bubblegum;
+            saveData.bubblegum = lastSaveData.bubblegum;
         }
 
         saveData.musicVolume = previousData.musicVolume;
@@ -168,7 +168,7 @@ public class SaveSystem : MonoBehaviour
 
             Write(saveData);
 
-            defaultSaveData = saveData;
+            lastSaveData = saveData;
             return saveData;
         }
 
@@ -180,7 +180,7 @@ public class SaveSystem : MonoBehaviour
 
             Write(saveData);
 
-            defaultSaveData = saveData;
+            lastSaveData = saveData;
             return saveData;
         }
 
@@ -202,11 +202,11 @@ public class SaveSystem : MonoBehaviour
 
             Write(saveData);
 
-            defaultSaveData = saveData;
+            lastSaveData = saveData;
             return saveData;
         }
 
-        defaultSaveData = parsedData;
+        lastSaveData = parsedData;
         _cachedData = parsedData;
         _hasLoaded = true;
         return parsedData;
@@ -218,7 +218,7 @@ public class SaveSystem : MonoBehaviour
         // holds data that never reached disk.
         _cachedData = data;
         _hasLoaded = true;
-        defaultSaveData = data;
+        lastSaveData = data;
         File.WriteAllText(path, JsonUtility.ToJson(data, true));
     }
 

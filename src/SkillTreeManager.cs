@@ -1199,7 +1199,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
 
 		// Text base is horizontal. Rotate by -90° so it reads perpendicular
-		marker.style.rotate = new Rotate(angle + -90f);
+		marker.style.rotate = new Rotate(angle - 90f);
 
 		// Uses the laid-out size, so the marker is centred correctly only after its first geometry
 		// pass; the GeometryChangedEvent handler repositions it then.

@@ -1349,7 +1349,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 			connectorAnimDuration
 		).SetEase(Ease.OutQuad);
 
-		// Animate parent node scale when connector is born
+		// Pop the parent's child nodes when the connector is born
 		AnimateNodeScale(edge.parentNodeId);
 	}
 

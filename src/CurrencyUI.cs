@@ -934,19 +934,19 @@ public class CurrencyUI : MonoBehaviour
         GameManager.GetGum -= UpdateGum;
     }
 
-    void UpdateGum(double num)
+    void UpdateGum(double newGum)
     {
         if (gum == null)
             return;
 
         // The gum label holds its own outline and shadow labels, and all three show the same text.
-        string formatted = NumberUtils.SpecialFormat(num);
+        string formatted = NumberUtils.SpecialFormat(newGum);
         gum.text = formatted;
         gum.Q<Label>("outline").text = formatted;
         gum.Q<Label>("shadow").text = formatted;
     }
 
-    void UpdateMoney(double num)
+    void UpdateMoney(double newMoney)
     {
         if (moneyText == null)
             return;
@@ -958,7 +958,7 @@ public class CurrencyUI : MonoBehaviour
             return;
 
         // The money is drawn as three stacked labels, so all three get the same formatted text.
-        string formatted = NumberUtils.SpecialFormat(num);
+        string formatted = NumberUtils.SpecialFormat(newMoney);
         moneyText.text = formatted;
         moneyOutlineText.text = formatted;
         moneyShadow.text = formatted;

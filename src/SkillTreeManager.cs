@@ -778,9 +778,9 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		}
 	}
 
-	private void UpdateBubbleGum(double num)
+	private void UpdateBubbleGum(double newGum)
 	{
-		bubbleGum = num;
+		bubbleGum = newGum;
     }
 
     private IEnumerator UpdateNodesVisualsLoop()

@@ -545,9 +545,9 @@ public class UpgradesManager : MonoBehaviour
         return raw;
     }
 
-    void UpdateMoney(double num)
+    void UpdateMoney(double newMoney)
     {
-        money = num;
+        money = newMoney;
     }
 
     IEnumerator VisualRefreshLoop()

@@ -1,7 +1,7 @@
 public enum UpgradeType
 {
     /// <summary>
-    /// Tile assets store these as integers; reordering remaps every existing tile's type.
+    /// Upgrade assets store these as integers; reordering remaps every existing upgrade's type.
     /// </summary>
     Pollution,
     Upgrade,

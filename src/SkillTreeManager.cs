@@ -177,8 +177,8 @@ public class SkillTreeManager : MonoBehaviour
 		GameManager.GetGum += UpdateBubbleGum;
 		NavigationUIToolkit.OnZoomChanged += UpdateTooltipsForZoom;
 
-		skillTreeButton.clicked += ShowSkillTree;
-		close.clicked += ShowSkillTree;
+		skillTreeButton.clicked += ToggleSkillTree;
+		close.clicked += ToggleSkillTree;
 
 		// Must run before the save is applied and before any lookup by id, because it creates one
 		// state per node and sets each node id to its list index.
@@ -534,14 +534,14 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 
 			var costLabel = tooltip.Q<Label>("cost");
 			var maxLabel = nodeUI.Q<Label>("max");
-            var maincIcon = nodeUI.Q<VisualElement>("node");
+            var mainIcon = nodeUI.Q<VisualElement>("node");
 
             // Update main icon sprite only when state has changed
             var iconState = GetNodeState(nodeData);
             var iconSprite = GetNodeIconSprite(iconState, false);
             if (iconSprite != null && iconSprite != nodeInfo.lastMainIcon)
             {
-                maincIcon.style.backgroundImage = new StyleBackground(iconSprite);
+                mainIcon.style.backgroundImage = new StyleBackground(iconSprite);
                 nodeInfo.lastMainIcon = iconSprite;
             }
 
@@ -744,8 +744,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		{
 			var node = kvp.Key;
 			var nodeData = kvp.Value;
-			var tooltip = (TemplateContainer)null;
-			if (!nodeTooltips.TryGetValue(node, out tooltip))
+			if (!nodeTooltips.TryGetValue(node, out var tooltip))
 				continue;
 
 			if (tooltip == null || nodeData == null)
@@ -779,9 +778,9 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		}
 	}
 
-	private void UpdateBubbleGum(double num)
+	private void UpdateBubbleGum(double newGum)
 	{
-		bubbleGum = num;
+		bubbleGum = newGum;
     }
 
     private IEnumerator UpdateNodesVisualsLoop()
@@ -843,7 +842,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		SetSkillTreeOpen(false);
 	}
 
-	private void ShowSkillTree()
+	private void ToggleSkillTree()
 	{
 		print("lskfksef");
 		// The same button and Tab both toggle; the current display style decides whether to open
@@ -879,7 +878,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 
 		if (Input.GetKeyDown(KeyCode.Tab) && !isAltHeld)
 		{
-			ShowSkillTree();
+			ToggleSkillTree();
 		}
     }
 
@@ -892,7 +891,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
         var nodeIcon = nodeUI.Q<VisualElement>("nodeicon");
         var mainIcon = nodeUI.Q<VisualElement>("node");
         var typeIcon = nodeUI.Q<VisualElement>("type");
-        nodeIcon.style.backgroundImage = new StyleBackground(nodeData.upgradeData.maincIcon);
+        nodeIcon.style.backgroundImage = new StyleBackground(nodeData.upgradeData.mainIcon);
         // Set type icon based on node state
         var typeIconSprite = nodeState.currentLevel >= 1
             ? GetIconTypeSprite(IconType.Increase)
@@ -1075,14 +1074,14 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 			float s = edge.scale;
 
 			// Shadow (drawn first, offset behind)
-			var psAnimated = parentPos + connectorShadowOffset;
-			var toAnimated = targetPos + connectorShadowOffset;
-			float sw = (totalWidth + connectorShadowWidth * 2) * s;
-			painter.lineWidth = sw;
+			var shadowFrom = parentPos + connectorShadowOffset;
+			var shadowTo = targetPos + connectorShadowOffset;
+			float shadowWidth = (totalWidth + connectorShadowWidth * 2) * s;
+			painter.lineWidth = shadowWidth;
 			painter.strokeColor = connectorShadowColor;
 			painter.BeginPath();
-			painter.MoveTo(psAnimated);
-			painter.LineTo(toAnimated);
+			painter.MoveTo(shadowFrom);
+			painter.LineTo(shadowTo);
 			painter.Stroke();
 
 			// Black outline
@@ -1200,7 +1199,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg;
 
 		// Text base is horizontal. Rotate by -90° so it reads perpendicular
-		marker.style.rotate = new Rotate(angle + -90f);
+		marker.style.rotate = new Rotate(angle - 90f);
 
 		// Uses the laid-out size, so the marker is centred correctly only after its first geometry
 		// pass; the GeometryChangedEvent handler repositions it then.
@@ -1350,7 +1349,7 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 			connectorAnimDuration
 		).SetEase(Ease.OutQuad);
 
-		// Animate parent node scale when connector is born
+		// Pop the parent's child nodes when the connector is born
 		AnimateNodeScale(edge.parentNodeId);
 	}
 
@@ -1517,8 +1516,8 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 		var title = tooltip.Q<Label>("title");
 		// Keys are built from the node's index id, e.g. node 3 uses "Node_3_Name" and
 		// "Node_3_Desc".
-		var titleKey = ("Node_" + nodeData.id.ToString() + "_Name");
-		var descKey = ("Node_" + nodeData.id.ToString() + "_Desc");
+		var titleKey = "Node_" + nodeData.id.ToString() + "_Name";
+		var descKey = "Node_" + nodeData.id.ToString() + "_Desc";
 
 		title.text = GetLocalizedOrFallback(titleKey, nodeData.upgradeData.displayName, nodeData.upgradeData.DisableLocalization);
 		tooltip.Q<Label>("desc").text = GetLocalizedOrFallback(descKey, nodeData.upgradeData.desc, nodeData.upgradeData.DisableLocalization);
@@ -1736,13 +1735,13 @@ for (int i = 0; i < element.hierarchy.childCount; i++)
 			return true;
 		}
 
-		double buyableAmount = CalculateCost(nodeData, nodeState);
+		double cost = CalculateCost(nodeData, nodeState);
 		// Gum is the cached value from GameManager.GetGum, so a purchase is checked against the
 		// last reported balance.
-		if (bubbleGum < buyableAmount)
+		if (bubbleGum < cost)
 			return false;
 
-		gameManager.AddGum(-buyableAmount);
+		gameManager.AddGum(-cost);
 		nodeState.currentLevel = Mathf.Min(nodeState.currentLevel + 1, maxLevel);
 		nodeData.upgradeData.ExecuteAllLogic(nodeState, false);
 		return true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Serialization;
 
 /// <summary>
 /// Tracks which entities hover over an object, each with its own contribution value, and raises
@@ -16,7 +17,7 @@ public class Grabbable : MonoBehaviour
 
     public GameObject grabbedByWorker;
     public GameObject preGrabByWorker;
-    public GameObject isWorkerHovering;
+    [FormerlySerializedAs("isWorkerHovering")] public GameObject hoveringWorker;
     public void Claim(GameObject claimer)
     {
         OnClaimed?.Invoke(claimer);

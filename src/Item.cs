@@ -969,7 +969,7 @@ public class Item : MonoBehaviour
 
         grabbable.grabbedByWorker = null;
         grabbable.preGrabByWorker = null;
-        grabbable.isWorkerHovering = null;
+        grabbable.hoveringWorker = null;
         grabbable.beingStolen = false;
 
         targetBin = null;

@@ -524,9 +524,9 @@ public class Worker : MonoBehaviour
         {
             chaseItemComponent.grabbable.StopHover(gameObject);
 
-            if (chaseItemComponent.grabbable.isWorkerHovering == gameObject)
+            if (chaseItemComponent.grabbable.hoveringWorker == gameObject)
             {
-                chaseItemComponent.grabbable.isWorkerHovering = null;
+                chaseItemComponent.grabbable.hoveringWorker = null;
             }
 
             gameManager.RemoveWorkerHover(chaseItem);
@@ -818,7 +818,7 @@ public class Worker : MonoBehaviour
         {
             float hoverStrength = _workerInfo != null ? _workerInfo.hoverStrength : 1f;
             chaseItemComponent.grabbable.StartHover(gameObject, hoverStrength);
-            chaseItemComponent.grabbable.isWorkerHovering = gameObject;
+            chaseItemComponent.grabbable.hoveringWorker = gameObject;
             gameManager.AddWorkerHover(chaseItem);
             _isHoveringChase = true;
             StartHoverScale();

@@ -190,9 +190,9 @@ public class Bin : MonoBehaviour
         }
 
         float xOffset = UnityEngine.Random.Range(-1f, 1f);
-        float yPart = UnityEngine.Random.value > .5 ? 1 : -1;
+        float rotDir = UnityEngine.Random.value > .5 ? 1 : -1;
         Vector3 midPoint = item.transform.position + new Vector3(xOffset, 4f, 0);
-        itemComponent.StartBinFlight(midPoint, transform.position, yPart);
+        itemComponent.StartBinFlight(midPoint, transform.position, rotDir);
     }
 
     public void RemoveFromFlight(GameObject item)
@@ -233,11 +233,11 @@ public class Bin : MonoBehaviour
         List<GameObject> itemsToRemove = new List<GameObject>(items);
         if (CheckTrashFilled())
         {
-            foreach (GameObject worker in itemsToRemove)
+            foreach (GameObject item in itemsToRemove)
             {
                 // Rejected items are released from any worker holding them, so the worker does not
                 // stay bound to an item the bin refused.
-                if (worker != null && worker.TryGetComponent(out Item invalidItem))
+                if (item != null && item.TryGetComponent(out Item invalidItem))
                 {
                     invalidItem.grabbable.grabbedByWorker = null;
                 }
@@ -447,10 +447,10 @@ public class Bin : MonoBehaviour
         GameObject currentRecycleCar = LeanPool.Spawn(carPrefab, transform.position + startingPos, quaternion.identity);
         currentRecycleCar.transform.DOKill();
         {
-            if (currentRecycleCar.TryGetComponent(out RecycleCar clampComponent))
+            if (currentRecycleCar.TryGetComponent(out RecycleCar car))
             {
-                clampComponent.trashValue = trashValue;
-                clampComponent.gumValue = AccumulatedGum;
+                car.trashValue = trashValue;
+                car.gumValue = AccumulatedGum;
             }
         }
 
@@ -573,8 +573,8 @@ public class Bin : MonoBehaviour
             yield break;
         }
 
-        float startYOffset = car.transform.position.y;
-        float targetY = startYOffset + 1f;
+        float startY = car.transform.position.y;
+        float targetY = startY + 1f;
 
         // The car rises 1 unit at 0.5 * speedMultiplier units per second. At a multiplier of 1,
         // that takes 2 s.
@@ -705,7 +705,7 @@ public class Bin : MonoBehaviour
         }
     }
 
-    void gumFeedback(double num, GameObject text, Vector3? overridePos = null, bool bypassSeaHide = false)
+    void gumFeedback(double gum, GameObject text, Vector3? overridePos = null, bool bypassSeaHide = false)
     {
         if (SeaManager.AtSea && !bypassSeaHide)
         {
@@ -727,7 +727,7 @@ public class Bin : MonoBehaviour
             return;
         }
 
-        if (num <= 0)
+        if (gum <= 0)
         {
             return;
         }
@@ -738,11 +738,11 @@ public class Bin : MonoBehaviour
         // grants inside a 0.05 s window merge into one popup.
         if (!_gumBatchActive && _activeGumPopups.Count <= GumPopupBatchThreshold)
         {
-            SpawnIndividualGumPopup(num, text, pos);
+            SpawnIndividualGumPopup(gum, text, pos);
             return;
         }
 
-        _pendingGumAmount += num;
+        _pendingGumAmount += gum;
         // In a merged batch, the last grant's position and prefab are the ones used.
         _pendingGumPos = pos;
         _pendingGumText = text;
@@ -758,7 +758,7 @@ public class Bin : MonoBehaviour
     {
         yield return new WaitForSeconds(GumPopupBatchWindow);
 
-        double num = _pendingGumAmount;
+        double gum = _pendingGumAmount;
         Vector3 pos = _pendingGumPos;
         GameObject text = _pendingGumText;
 
@@ -766,13 +766,13 @@ public class Bin : MonoBehaviour
         _pendingGumText = null;
         _gumBatchActive = false;
 
-        if (num > 0 && text != null)
+        if (gum > 0 && text != null)
         {
-            SpawnIndividualGumPopup(num, text, pos);
+            SpawnIndividualGumPopup(gum, text, pos);
         }
     }
 
-    void SpawnIndividualGumPopup(double num, GameObject text, Vector3 pos)
+    void SpawnIndividualGumPopup(double gum, GameObject text, Vector3 pos)
     {
         Vector3 spawnAdd = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0, 100);
         GameObject gumPopup = LeanPool.Spawn(text, pos + spawnAdd, quaternion.identity);
@@ -797,9 +797,9 @@ public class Bin : MonoBehaviour
             gainText.Sprites[i].color = gainText.OriginalSpriteColors[i];
         }
 
-        string text2 = NumberUtils.Format(num);
-        gainText.Texts[0].text = text2;
-        gainText.Texts[1].text = text2;
+        string amountText = NumberUtils.Format(gum);
+        gainText.Texts[0].text = amountText;
+        gainText.Texts[1].text = amountText;
 
         float fadeDuration = 1f;
         float yAmount = UnityEngine.Random.Range(3.5f, 4f);
@@ -865,7 +865,7 @@ public class Bin : MonoBehaviour
         }
     }
 
-    void gainFeedbackRework(string num, GameObject text, long rawAmount, bool isWorker = false,
+    void gainFeedbackRework(string amountText, GameObject text, long rawAmount, bool isWorker = false,
         Vector3? overridePos = null, bool isGum = false, GameObject sourceItem = null, float offsetY = 0f,
         bool bypassSeaHide = false, bool forceGolden = false)
     {
@@ -921,8 +921,8 @@ public class Bin : MonoBehaviour
             textMesh.DOKill();
         }
 
-        texts[0].text = num;
-        texts[1].text = num;
+        texts[0].text = amountText;
+        texts[1].text = amountText;
 
         int positionSortingBase = GameManager.ComputeYSortOrder(pos.y);
         // This keeps the popup's internal layering while moving it to a y-based order. With
@@ -934,8 +934,8 @@ public class Bin : MonoBehaviour
             gainText.Renderers[index].sortingOrder = positionSortingBase + relative;
         }
 
-        float origScale = 1.5f;
-        float yScale = 1f;
+        float riseDuration = 1.5f;
+        float popScale = 1f;
         bool isGolden = forceGolden;
         bool isDiamond = false;
         bool isSuperTrash = false;
@@ -948,14 +948,14 @@ public class Bin : MonoBehaviour
 
         if (isDiamond)
         {
-            yScale = 1.3f;
-            origScale += 2;
+            popScale = 1.3f;
+            riseDuration += 2;
             newText.transform.position =
                 new Vector3(newText.transform.position.x, newText.transform.position.y, -3f);
             texts[0].color = new Color(diamondGainColor.r, diamondGainColor.g, diamondGainColor.b,
                 gainText.OriginalColor0.a);
-            texts[0].text = num + "!";
-            texts[1].text = num + "!";
+            texts[0].text = amountText + "!";
+            texts[1].text = amountText + "!";
             foreach (MeshRenderer renderer in gainText.Renderers)
             {
                 renderer.sortingLayerName = "New Layer 7";
@@ -973,8 +973,8 @@ public class Bin : MonoBehaviour
         }
         else if (!isGum && isGolden)
         {
-            yScale = 1.15f;
-            origScale += .5f;
+            popScale = 1.15f;
+            riseDuration += .5f;
             newText.transform.position =
                 new Vector3(newText.transform.position.x, newText.transform.position.y, -3f);
             foreach (MeshRenderer renderer in gainText.Renderers)
@@ -987,24 +987,24 @@ public class Bin : MonoBehaviour
         }
         else if (!isGum && isSuperTrash)
         {
-            yScale = 1.1f;
-            origScale += 1f;
+            popScale = 1.1f;
+            riseDuration += 1f;
             newText.transform.position =
                 new Vector3(newText.transform.position.x, newText.transform.position.y, -3f);
         }
 
-        // The popup starts at 0.1 scale and pops up to yScale with an overshoot.
+        // The popup starts at 0.1 scale and pops up to popScale with an overshoot.
         newText.transform.localScale = Vector3.one * .1f;
 
-        newText.transform.DOScale(yScale, .25f).SetEase(Ease.OutBack);
+        newText.transform.DOScale(popScale, .25f).SetEase(Ease.OutBack);
         foreach (TextMeshPro textMesh in texts)
         {
-            // The move lasts origScale seconds and the fade begins one second before it ends. A
+            // The move lasts riseDuration seconds and the fade begins one second before it ends. A
             // plain popup (1.5) fades after 0.5 s. A diamond (3.5) fades after 2.5 s.
-            textMesh.DOFade(0f, 0.2f).SetEase(Ease.Linear).SetDelay(origScale - 1);
+            textMesh.DOFade(0f, 0.2f).SetEase(Ease.Linear).SetDelay(riseDuration - 1);
         }
 
-        newText.transform.DOMoveY(pos.y + yAmount, origScale).SetEase(Ease.OutCubic)
+        newText.transform.DOMoveY(pos.y + yAmount, riseDuration).SetEase(Ease.OutCubic)
             .OnComplete(gainText.OnDoneCallback);
 
         RegisterPopup(gainText);

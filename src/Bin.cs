@@ -593,10 +593,9 @@ public class Bin : MonoBehaviour
     private void Recycled(bool isWorker = false, double value = 0, Vector3? pos = null, GameObject sourceItem = null,
         float offsetY = 0f)
     {
-        double moneys = value;
-        _gameManager.AddMoney(moneys);
+        _gameManager.AddMoney(value);
         if (pos != null)
-            AccumulateGainFeedback(moneys, pos.Value, sourceItem, offsetY);
+            AccumulateGainFeedback(value, pos.Value, sourceItem, offsetY);
     }
 
     private void RecycledBubbleGum(bool isGumCar = false)

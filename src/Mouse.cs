@@ -308,7 +308,7 @@ public class Mouse : MonoBehaviour
 
         _hoveredBagsThisFrame.Clear();
         _closestHoveredBag = null;
-        float closestSqrDist = float.MaxValue;
+        float closestDist = float.MaxValue;
         for (int i = 0; i < SeaItem.Active.Count; i++)
         {
             var bag = SeaItem.Active[i];
@@ -326,12 +326,10 @@ public class Mouse : MonoBehaviour
 
             bag.HoverPush();
             _hoveredBagsThisFrame.Add(bag);
-            // Despite the name this is a plain distance, not a squared one. Only the comparison
-            // order matters, so the closest bag still comes out right.
-            float sqrDist = Vector2.Distance(transform.position, bag.transform.position);
-            if (sqrDist < closestSqrDist)
+            float dist = Vector2.Distance(transform.position, bag.transform.position);
+            if (dist < closestDist)
             {
-                closestSqrDist = sqrDist;
+                closestDist = dist;
                 _closestHoveredBag = bag;
             }
         }
@@ -553,8 +551,8 @@ public class Mouse : MonoBehaviour
         // Whatever AddTrash hands back did not go into the bin, so those items lose their claim
         // and get a small arc. Claims are set on the whole batch first so neither scan picks them
         // up again next tick.
-        var sideEffects = closestBin.AddTrash(_pickupBatch, false, 0f);
-        foreach (var entry in sideEffects)
+        var rejected = closestBin.AddTrash(_pickupBatch, false, 0f);
+        foreach (var entry in rejected)
         {
             if (entry != null && entry.TryGetComponent<Item>(out var item))
             {

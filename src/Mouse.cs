@@ -565,14 +565,12 @@ public class Mouse : MonoBehaviour
     // Closest non-full bin.
     private Bin FindClosestBin()
     {
-        var binList = gameManager.bins;
         // MaxValue starts the comparison so the first non-full bin always wins the first check.
         float shortestDistance = float.MaxValue;
         Bin closestBin = null;
 
-        foreach (var binParentObj in binList)
+        foreach (var binObj in gameManager.bins)
         {
-            var binObj = binParentObj;
             var bin = binObj.GetComponent<Bin>();
             // Full bins are skipped. If all of them are full this returns null.
             if (bin.CheckTrashFilled()) continue;

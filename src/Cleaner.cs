@@ -14,7 +14,7 @@ public class Cleaner : MonoBehaviour
     /// </summary>
     public GameObject closestItem;
 
-    Vector3 startPos;
+    Vector3 currentPos;
     Vector3 lastPos;
     Vector3 posDelta;
     private SpriteRenderer _spriteRenderer;
@@ -103,8 +103,8 @@ public class Cleaner : MonoBehaviour
     }
     void FlipSprite()
     {
-        startPos = transform.position;
-        posDelta = startPos - lastPos;
+        currentPos = transform.position;
+        posDelta = currentPos - lastPos;
 
         // A zero x delta leaves the current facing unchanged.
         if(posDelta.x < 0)

@@ -26,7 +26,7 @@ public class Worker : MonoBehaviour
     private float _pickupCooldownTimer;
     private GameObject bin;
     private Mouse mouse;
-    private Vector3 startPos;
+    private Vector3 currentPos;
     private Vector3 lastPos;
     private Vector3 posDelta;
     private SpriteRenderer spriteRenderer;
@@ -424,8 +424,8 @@ public class Worker : MonoBehaviour
 
     private void FlipSprite()
     {
-        startPos = transform.position;
-        posDelta = startPos - lastPos;
+        currentPos = transform.position;
+        posDelta = currentPos - lastPos;
 
         if (posDelta.x < 0)
         {

@@ -150,7 +150,7 @@ public class Worker : MonoBehaviour
 
     public void SetTeamwork(bool value) => Teamwork = value;
 
-    private void CheckGolden(UpgradeState a)
+    private void CheckGolden(UpgradeState state)
     {
         if (_workerInfo == null && !gameManager.workerInfos.TryGetValue(id, out _workerInfo))
         {

@@ -125,13 +125,13 @@ namespace GarbageGrowth
         private void TickTargetingStaggered()
         {
             int n = _workers.Count;
-            int target = Mathf.Max(MinTargetingScansPerFrame, n / TargetingScanDivisor);
-            int retained = 0;
+            int budget = Mathf.Max(MinTargetingScansPerFrame, n / TargetingScanDivisor);
+            int targeted = 0;
             int scanned = 0;
             // Budget is max(4, n/4): 100 workers give 25 targeting calls a frame, 10 workers give
             // 4. Workers not needing targeting don't use the budget. Stopping at n scanned entries
             // means no worker is visited twice in one frame.
-            while (scanned < n && retained < target)
+            while (scanned < n && targeted < budget)
             {
                 // The cursor carries over between frames for round-robin order and must be reset
                 // here because the list may have shrunk since the last frame.
@@ -149,7 +149,7 @@ namespace GarbageGrowth
                 }
 
                 w.TickTargeting();
-                retained++;
+                targeted++;
             }
         }
 

@@ -188,9 +188,9 @@ namespace GarbageGrowth
                     return;
                 }
 
-                GameObject newW = Instantiate(prefab, spawnPosition, Quaternion.identity);
+                GameObject newWorker = Instantiate(prefab, spawnPosition, Quaternion.identity);
                 // The flag is read when the spawn runs, so an unlock after queueing still applies.
-                if (_workersTeamworkUnlocked && newW.TryGetComponent(out Worker w))
+                if (_workersTeamworkUnlocked && newWorker.TryGetComponent(out Worker w))
                 {
                     w.SetTeamwork(true);
                 }

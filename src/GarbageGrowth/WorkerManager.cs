@@ -201,8 +201,7 @@ namespace GarbageGrowth
         {
             // Set first so spawns run after this call also get teamwork.
             _workersTeamworkUnlocked = true;
-            GameObject gmObject = GameObject.FindGameObjectWithTag("GameManager");
-            GameManager gm = gmObject.GetComponent<GameManager>();
+            GameManager gm = GameObject.FindGameObjectWithTag("GameManager").GetComponent<GameManager>();
             foreach (var workerObj in gm.AllWorkersObj)
             {
                 if (workerObj == null)

@@ -13,12 +13,12 @@ public class SpawnWorker : UpgradeLogic
     {
         workerManager = GameObject.FindGameObjectWithTag("WorkerManager").GetComponent<WorkerManager>();
 
-        int startId = 0;
+        int spawnedCount = 0;
         // Spawns only the levels not yet counted for this upgrade. For example, level 5 with 3
         // recorded spawns 2. With no entry, every level spawns.
-        if (workerManager.workersCount.TryGetValue(data.id, out int id))
+        if (workerManager.workersCount.TryGetValue(data.id, out int count))
         {
-            startId = id;
+            spawnedCount = count;
         }
 
         if (worker == null)
@@ -27,7 +27,7 @@ public class SpawnWorker : UpgradeLogic
 
         }
 
-        for (int i = 0; i < (data.currentLevel - startId); i++)
+        for (int i = 0; i < (data.currentLevel - spawnedCount); i++)
         {
             workerManager.SpawnWorker(worker, data, workerRace);
         }

@@ -37,10 +37,10 @@ public class FloatingWorker : MonoBehaviour
 
     public void Stop(float seconds)
     {
-        StartCoroutine(StopCoroutine(seconds));
+        StartCoroutine(StopRoutine(seconds));
     }
 
-    System.Collections.IEnumerator StopCoroutine(float seconds)
+    System.Collections.IEnumerator StopRoutine(float seconds)
     {
         // DOPause only affects tweens targeting this transform, so the sprite keeps bobbing during
         // the stop.

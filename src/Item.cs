@@ -967,7 +967,7 @@ public class Item : MonoBehaviour
 
         grabbable.grabbedByWorker = null;
         grabbable.preGrabByWorker = null;
-        grabbable.isWorkerHovering = null;
+        grabbable.hoveringWorker = null;
         grabbable.beingStolen = false;
 
         targetBin = null;

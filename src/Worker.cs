@@ -26,7 +26,7 @@ public class Worker : MonoBehaviour
     private float _pickupCooldownTimer;
     private GameObject bin;
     private Mouse mouse;
-    private Vector3 startPos;
+    private Vector3 currentPos;
     private Vector3 lastPos;
     private Vector3 posDelta;
     private SpriteRenderer spriteRenderer;
@@ -150,7 +150,7 @@ public class Worker : MonoBehaviour
 
     public void SetTeamwork(bool value) => Teamwork = value;
 
-    private void CheckGolden(UpgradeState a)
+    private void CheckGolden(UpgradeState state)
     {
         if (_workerInfo == null && !gameManager.workerInfos.TryGetValue(id, out _workerInfo))
         {
@@ -424,8 +424,8 @@ public class Worker : MonoBehaviour
 
     private void FlipSprite()
     {
-        startPos = transform.position;
-        posDelta = startPos - lastPos;
+        currentPos = transform.position;
+        posDelta = currentPos - lastPos;
 
         if (posDelta.x < 0)
         {
@@ -524,9 +524,9 @@ public class Worker : MonoBehaviour
         {
             chaseItemComponent.grabbable.StopHover(gameObject);
 
-            if (chaseItemComponent.grabbable.isWorkerHovering == gameObject)
+            if (chaseItemComponent.grabbable.hoveringWorker == gameObject)
             {
-                chaseItemComponent.grabbable.isWorkerHovering = null;
+                chaseItemComponent.grabbable.hoveringWorker = null;
             }
 
             gameManager.RemoveWorkerHover(chaseItem);
@@ -818,7 +818,7 @@ public class Worker : MonoBehaviour
         {
             float hoverStrength = _workerInfo != null ? _workerInfo.hoverStrength : 1f;
             chaseItemComponent.grabbable.StartHover(gameObject, hoverStrength);
-            chaseItemComponent.grabbable.isWorkerHovering = gameObject;
+            chaseItemComponent.grabbable.hoveringWorker = gameObject;
             gameManager.AddWorkerHover(chaseItem);
             _isHoveringChase = true;
             StartHoverScale();

@@ -6,13 +6,13 @@ using UnityEngine;
 /// </summary>
 public static class Achievements
 {
-    // ID achievement liên quan đến item
+    // Achievement ids about items
     public const string FirstTrash = "ACH_FIRST_TRASH";
     public const string Sea = "ACH_SEA";
     public const string GoldenWhale = "ACH_GOLDEN_WHALE";
     public const string GoldenTrash = "ACH_GOLDEN_TRASH";
 
-    //ID achievement liên quan đến worker
+    //Achievement ids about workers
     public const string Dog = "ACH_DOG";
     public const string Bike = "ACH_BIKE";
     public const string Gorilla = "ACH_GORILLA";
@@ -20,7 +20,7 @@ public static class Achievements
     public const string DyingDog = "ACH_DYING_DOG";
     public const string Tank = "ACH_TANK";
 
-    // Khác
+    // Other
     public const string UnknownSuperPollution = "ACH_UNKNOWN";
     /// <summary>
     /// Changing a value here breaks unlocks for players until Steamworks is updated too.

@@ -2,11 +2,11 @@ using UnityEngine;
 
 public enum ConnectorState
 {
-    Locked, //Chưa mở khoá
-    Unlocked, //Đã mở khoá (Nhưng nếu đây là node cuối thì là đã mua ngon rồi)
+    Locked, //Not unlocked yet
+    Unlocked, //Unlocked (if this is the last node, it has been bought)
     /// <summary>
     /// Maxed means the next node was bought, not this one, so the connector state depends on its
     /// target.
     /// </summary>
-    Maxed //Đã mua node KẾ TIẾP
+    Maxed //The NEXT node was bought
 }

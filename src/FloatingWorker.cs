@@ -15,14 +15,14 @@ public class FloatingWorker : MonoBehaviour
     [SerializeField] private float floatAmplitude = 0.15f;
     [SerializeField] private float floatDuration = 1.2f;
 
-    private Vector3 _target; // Posição do alvo atual
+    private Vector3 _target; // Position of the current target
     private SpriteRenderer _spriteRenderer;
 
     private void Start()
     {
         _spriteRenderer = GetComponentInChildren<SpriteRenderer>();
 
-        // Escolhe o primeiro alvo aleatório dentro dos limites
+        // Picks the first random target within the bounds
         _target = PickRandomTarget();
 
         // The bob tweens the child sprite's local Y, so it runs independently of the DOMove on

@@ -8,7 +8,7 @@ public class ItemData
     public int income;
     public int additiveIncome;                           // bonus added to item income
     public int additiveGum;                              // +% chewing-gum bonus
-    public int gumAdditiveIncome;                        // flat bonus added to flat income per colored gum
+    public int gumAdditiveIncome;                        // percent of the gum value paid when the item sells (0 means unset)
     /// <summary>
     /// This is a percent value, so 0..100 covers never through always.
     /// </summary>
